@@ -1,0 +1,6 @@
+using System.Windows;
+using GaldaTia.Models;
+
+namespace GaldaTia.ViewModels
+{
+}

@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace GaldaTia.Views
+{
+    public partial class PostDatedChecksView : UserControl
+    {
+        public PostDatedChecksView() => InitializeComponent();
+    }
+}

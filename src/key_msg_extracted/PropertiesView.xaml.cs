@@ -1,0 +1,80 @@
+using GaldaTia.Models;
+using GaldaTia.ViewModels;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace GaldaTia.Views
+{
+    public partial class PropertiesView : UserControl
+    {
+        public PropertiesView()
+        {
+            InitializeComponent();
+            Loaded += (_, _) =>
+            {
+                if (DataContext is ViewModels.PropertiesViewModel vm)
+                {
+                    vm.RequestOpenSaleDialog += OpenSaleDialog;
+                    vm.RequestOfficeAuthorization += OpenOfficeAuthorizationDialog;
+                }
+            };
+        }
+
+        private void OpenSaleDialog(Property prop)
+        {
+            var dlg = new SaleDialog(prop) { Owner = Window.GetWindow(this) };
+            dlg.ShowDialog();
+        }
+
+        private void OpenOfficeAuthorizationDialog(Property prop)
+        {
+            var ownerships = new System.Collections.ObjectModel.ObservableCollection<GaldaTia.ViewModels.OwnershipRow>();
+            try
+            {
+                using var db = new SyrotroDbContext();
+                var ownRows = db.Ownerships.Where(o => o.PropertyId == prop.Id).ToList();
+                foreach (var o in ownRows)
+                {
+                    var cl = db.Clients.Find(o.ClientId);
+                    if (cl != null)
+                    {
+                        ownerships.Add(new GaldaTia.ViewModels.OwnershipRow
+                        {
+                            ClientId = cl.Id,
+                            ClientName = cl.Name ?? "",
+                            ClientMobile = cl.Mobile ?? "",
+                            ClientIdentityNumber = cl.IdentityNumber ?? "",
+                            Percentage = o.Percentage
+                        });
+                    }
+                }
+            }
+            catch { }
+
+            string baseDir;
+            try
+            {
+                using var db = new SyrotroDbContext();
+                baseDir = db.Settings.FirstOrDefault()?.DocumentsBasePath ?? "";
+            }
+            catch { baseDir = ""; }
+            if (string.IsNullOrWhiteSpace(baseDir)) baseDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYROTRO_Files");
+
+            string propertyDir = System.IO.Path.Combine(baseDir, $"Property_{prop.Id}");
+            System.IO.Directory.CreateDirectory(propertyDir);
+
+            var dlg = new OfficeAuthorizationWindow(prop, ownerships, propertyDir) { Owner = Window.GetWindow(this) };
+            dlg.ShowDialog();
+        }
+
+        private void AddProperty_Click(object sender, RoutedEventArgs e)
+        {
+            var main = (MainWindow)Window.GetWindow(this);
+            main?.SetView(new AddPropertyView());
+        }
+    }
+}
