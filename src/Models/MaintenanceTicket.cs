@@ -51,4 +51,14 @@ namespace GaldaTia.Models
         public int? CreatedByUserId { get; set; }
         public int? AssignedByUserId { get; set; }
     }
+
+    // دليل الفنيين: الفني المستدعى لتذاكر الصيانة
+    [Table("TechnicianDirectory")]
+    public class TechnicianDirectory
+    {
+        [Key]
+        public int Id { get; set; }
+        public string Name { get; set; } = "";
+        public bool IsActive { get; set; } = true;
+    }
 }

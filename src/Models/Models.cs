@@ -104,7 +104,7 @@ namespace GaldaTia.Models
 
         // ── العقود المتفرعة والإلغاء ──
         [StringLength(30)]
-        public string ContractStatus { get; set; } = "ط³ط§ط±ظٹ";
+        public string ContractStatus { get; set; } = "ساري";
         public int? RenewalOfContractId { get; set; }        // العقد الأصلي إن كان هذا تجديداً
         public string? CancellationReason { get; set; }      // سبب الإلغاء
 
@@ -130,7 +130,7 @@ namespace GaldaTia.Models
         public decimal DepositAmount { get => _depositAmount; set => _depositAmount = value; }
         public DateTime? DepositReturnDate { get; set; }     // تاريخ إرجاع الضمان
         [StringLength(30)]
-        public string DepositStatus { get; set; } = "ظ…ط\u00ADطھط¬ط²";
+        public string DepositStatus { get; set; } = "محتجز";
         public string? DepositNotes { get; set; }
         [StringLength(20)]
         public string DepositCurrency { get; set; } = "ر.س"; // عملة الضمان
@@ -236,7 +236,7 @@ namespace GaldaTia.Models
         [StringLength(50)]
         public string ReceiptNumber { get; set; }        // رقم الإيصال
         [StringLength(50)]
-        public string PaymentStatus { get; set; } = "ط؛ظٹط± ظ…ط³ط¯ط¯";
+        public string PaymentStatus { get; set; } = "غير مسدد";
         public bool CommissionPaidToTreasury { get; set; } = false;
     }
 

@@ -479,6 +479,7 @@ namespace GaldaTia.Models
                 using var cmd = conn.CreateCommand();
                 cmd.CommandText = @"
                     INSERT OR IGNORE INTO LookupCategories (Id, Name) VALUES ('AreaUnit', 'وحدة المساحة');
+                    INSERT OR IGNORE INTO LookupCategories (Id, Name) VALUES ('Branch', 'الفروع');
 
                     INSERT INTO LookupItems (CategoryId, Name, IsActive, SortOrder)
                     SELECT 'AreaUnit', 'م2', 1, 1 WHERE NOT EXISTS (SELECT 1 FROM LookupItems WHERE CategoryId = 'AreaUnit' AND Name = 'م2');

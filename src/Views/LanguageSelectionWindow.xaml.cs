@@ -30,7 +30,9 @@ namespace GaldaTia.Views
                 {
                     using var db = new SyrotroDbContext();
                     var setting  = db.Settings.FirstOrDefault();
-                    if (setting != null) { setting.AppLanguage = lang; db.SaveChanges(); }
+                    if (setting == null) db.Settings.Add(setting = new Setting());
+                    setting.AppLanguage = lang;
+                    db.SaveChanges();
                 }
                 catch { /* نسمح بالاستمرار حتى لو فشل الحفظ */ }
 

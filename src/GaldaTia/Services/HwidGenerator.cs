@@ -15,6 +15,8 @@ public static class HwidGenerator
             string cpuId = GetIdentifier("Win32_Processor", "ProcessorId");
             string motherboardId = GetIdentifier("Win32_BaseBoard", "SerialNumber");
             string diskId = GetIdentifier("Win32_DiskDrive", "SerialNumber");
+            if (cpuId == "" && motherboardId == "" && diskId == "")
+                throw new PlatformNotSupportedException(); // WMI غير متاح: ننتقل إلى البديل أدناه
 
             string systemIdentity = $"{cpuId}-{motherboardId}-{diskId}";
             

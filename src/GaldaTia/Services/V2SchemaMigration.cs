@@ -168,6 +168,7 @@ namespace GaldaTia.Services
                 ("Settings",        "SmtpPasswordEncrypted",                 "TEXT NOT NULL DEFAULT ''"),
                 ("Settings",        "SmtpHost",                              "TEXT NOT NULL DEFAULT ''"),
                 ("Settings",        "SmtpPort",                              "INTEGER NOT NULL DEFAULT 587"),
+                ("Ownerships",      "OwnershipType",                         "TEXT NOT NULL DEFAULT 'owner'"),
             };
 
             foreach (var (table, column, type) in alters)
@@ -278,7 +279,7 @@ namespace GaldaTia.Services
                 using var cmd = conn.CreateCommand();
                 cmd.CommandText = $@"
                     INSERT INTO DashboardAlerts
-                        (AlertType, Severity, Title, Body, RelatedEntityType, RelatedEntityId, TriggerDate)
+                        (AlertType, Severity, Title, Body, RelatedEntityType, RelatedEntityId, TriggerDate, IsRead, IsDismissed, CreatedAt)
                     SELECT
                         'poa_expiry',
                         CASE
@@ -291,7 +292,7 @@ namespace GaldaTia.Services
                             ' (باقٍ: ' || CAST(CAST(julianday(ExpiryDate) - julianday('now') AS INTEGER) AS TEXT) || ' يوم)',
                         'PoA',
                         Id,
-                        datetime('now')
+                        datetime('now'), 0, 0, datetime('now')
                     FROM ""PowersOfAttorney""
                     WHERE ExpiryDate != ''
                       AND IsExpired       = 0

@@ -285,7 +285,7 @@ namespace GaldaTia.ViewModels
             else return "DataEntry";
         }
 
-        private static string ExtractBranchName(string? perms)
+        internal static string ExtractBranchName(string? perms)
         {
             if (perms == null) return "الكل";
             var parts = perms.Split('|');
@@ -295,7 +295,7 @@ namespace GaldaTia.ViewModels
             return segs.Length >= 3 ? segs[2] : "الكل";
         }
 
-        private static int ExtractBranchId(string? perms)
+        internal static int ExtractBranchId(string? perms)
         {
             if (perms == null) return 0;
             var parts = perms.Split('|');
@@ -309,5 +309,25 @@ namespace GaldaTia.ViewModels
         public event PropertyChangedEventHandler? PropertyChanged;
         protected void OnPropertyChanged([CallerMemberName] string? n = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
+    }
+
+    // صف مستخدم في شاشة إدارة المستخدمين
+    public class UserRow
+    {
+        public int    Id          { get; set; }
+        public string Name        { get; set; } = "";
+        public string Mobile      { get; set; } = "";
+        public string Email       { get; set; } = "";
+        public string Role        { get; set; } = "";
+        public int    BranchId    { get; set; }
+        public string BranchName  { get; set; } = "";
+        public string Permissions { get; set; } = "";
+    }
+
+    // عنصر فرع في القوائم المنسدلة (إدارة المستخدمين والتقارير)
+    public class BranchItem
+    {
+        public int    Id   { get; set; }
+        public string Name { get; set; } = "";
     }
 }

@@ -79,6 +79,8 @@ namespace GaldaTia.ViewModels
                 App.LoggedInUser = user.Name;
                 App.LoggedInPermissions = user.Permissions ?? "";
                 App.IsAdmin = Perm.Has(user.Permissions, Perm.Admin);
+                AppSession.InitFromLogin(user, UserManagementViewModel.ExtractBranchId(user.Permissions),
+                    UserManagementViewModel.ExtractBranchName(user.Permissions));
 
                 if (RememberMe)
                     SaveCredentials();
