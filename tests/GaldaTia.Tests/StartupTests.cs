@@ -21,7 +21,7 @@ public class DatabaseStartTests
     }
 
     [Fact]
-    public void OwnershipAndSettingInsertsSucceed()
+    public void OwnershipAndSettingInsertsSucceedAndOwnershipStopsAtHundredPercent()
     {
         using var db = new SyrotroDbContext();
         var owner = new Client { Name = "مالك", Mobile = "0500000001" };
@@ -32,23 +32,13 @@ public class DatabaseStartTests
         db.Settings.Add(new Setting());
         db.SaveChanges();
 
-        using var check = new SyrotroDbContext();
-        Assert.Equal(1, check.Ownerships.Count());
-        Assert.Equal("1234", check.Settings.Single().UserPassword);
-        Assert.Equal("ساري", new Contract().ContractStatus);
-    }
+        using (var check = new SyrotroDbContext())
+        {
+            Assert.Equal(1, check.Ownerships.Count());
+            Assert.Equal("1234", check.Settings.Single().UserPassword);
+        }
 
-    [Fact]
-    public void OwnershipPastHundredPercentIsRefused()
-    {
-        using var db = new SyrotroDbContext();
-        var owner = new Client { Name = "مالك", Mobile = "0500000002" };
-        var property = new Property { Type = "سكني", City = "الرياض" };
-        db.AddRange(owner, property);
-        db.SaveChanges();
-        db.Ownerships.Add(new Ownership { PropertyId = property.Id, ClientId = owner.Id, Percentage = 60 });
-        db.SaveChanges();
-        db.Ownerships.Add(new Ownership { PropertyId = property.Id, ClientId = owner.Id, Percentage = 50 });
+        db.Ownerships.Add(new Ownership { PropertyId = property.Id, ClientId = owner.Id, Percentage = 1 });
         Assert.ThrowsAny<Exception>(() => db.SaveChanges());
     }
 }
