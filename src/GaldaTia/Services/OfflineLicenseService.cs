@@ -110,7 +110,8 @@ public static class OfflineLicenseService
             if (payload.ExpiryUtc <= now)
                 return Error("رمز التفعيل منتهي الصلاحية.");
 
-            var record = LoadRecord() ?? new LicenseRecord { Hwid = payload.Hwid.Trim() };
+            var record = LoadRecord() ?? new LicenseRecord();
+            record.Hwid = payload.Hwid.Trim();
             record.ExpiryUtc = payload.ExpiryUtc;
             record.LastCheckUtc = now > record.LastCheckUtc ? now : record.LastCheckUtc;
             record.IsTrial = false;
