@@ -21,7 +21,10 @@ namespace GaldaTia
         {
             switch (key)
             {
+                case "Contracts": SetView(new ContractsView()); break;
             }
         }
+
+        private void Contracts_Click(object sender, RoutedEventArgs e) => Navigate("Contracts");
     }
 }

@@ -1,10 +1,5 @@
-using GaldaTia.Data.Contracts;
-using GaldaTia.Data.Validation;
-using GaldaTia.Documents;
-using GaldaTia.Integrations.SyrotroPass;
 using GaldaTia.Services;
 using GaldaTia.ViewModels;
-using GaldaTia.Views.Dialogs;
 using Microsoft.Data.Sqlite;
 using System.Data.Common;
 using System.Windows;

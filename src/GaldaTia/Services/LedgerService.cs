@@ -35,7 +35,8 @@ public static class LedgerService
         {
             var contract = context.Contracts.FirstOrDefault(c => c.Id == contractId);
             if (contract == null) return LedgerResult.Fail("العقد غير موجود.");
-            if (contract.LedgerProcessed == 1) return LedgerResult.Fail("تم معالجة هذا القسط مسبقاً — لا يمكن التكرار.");
+            if (context.ClientLedger.Any(e => e.ReferenceType == "rent_installment" && e.ReferenceId == installmentId))
+                return LedgerResult.Fail("تم معالجة هذا القسط مسبقاً — لا يمكن التكرار.");
 
             int propertyId = contract.PropertyId;
             decimal commissionRate = contract.CommissionRate > 0 ? contract.CommissionRate : 0;
