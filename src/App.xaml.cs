@@ -69,6 +69,9 @@ namespace GaldaTia
             IsAppActivated = settings != null && settings.IsActivated &&
                              LicenseService.ValidateKey(LicenseService.GetCurrentHwid(), settings.LicenseKey ?? "");
 
+            BackgroundServices.StartWhatsAppService();
+            CloudBackupSyncService.Start();
+
             if (!IsAppActivated)
                 new ActivationView().Show();
             else if (BypassLoginTemporarily)
@@ -77,6 +80,12 @@ namespace GaldaTia
                 new LoginView().Show();
 
             ShutdownMode = ShutdownMode.OnLastWindowClose;
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            BackgroundServices.StopWhatsAppService();
+            base.OnExit(e);
         }
 
         /// <summary>فتح النافذة الرئيسية مباشرة بعد تحديث حالة الاشتراك كما يفعل تسجيل الدخول.</summary>

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using GaldaTia.Services;
 using GaldaTia.ViewModels;
 using GaldaTia.Views;
 
@@ -15,6 +16,10 @@ namespace GaldaTia
 
         /// <summary>عرض شاشة في منطقة المحتوى.</summary>
         public void SetView(UserControl view) => MainContent.Content = view;
+
+        /// <summary>فتح بوابة الموقع على عنوان الموقع المحفوظ في إعدادات الواجهة.</summary>
+        private void Portal_Click(object sender, RoutedEventArgs e) =>
+            new SyrotroV2PortalWindow(DesktopAdService.ResolveWebsiteBaseUrl()).Show();
 
         /// <summary>التنقل بمفتاح الشاشة (من التنبيهات ولوحة التحكم).</summary>
         public void Navigate(string key)

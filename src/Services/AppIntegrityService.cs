@@ -31,7 +31,33 @@ public static class AppIntegrityService
     public static bool VerifyOrInitialize(out string message)
     {
         message = "";
-        return true;
+        if (!IsIntegrityCheckEnabled()) return true;
+
+        try
+        {
+            var current = CaptureManifest();
+            var baseline = ReadManifest();
+            if (baseline == null)
+            {
+                WriteManifest(current);
+                Log($"Integrity manifest created ({current.Files.Count} files).");
+                return true;
+            }
+
+            var problems = Compare(baseline, current);
+            if (problems.Count == 0) return true;
+
+            Log("Integrity check failed: " + string.Join("; ", problems));
+            message = "تم اكتشاف تغيير في ملفات البرنامج، لذلك لن يعمل البرنامج. أعد تثبيته من المصدر الرسمي.\n\n" +
+                      string.Join("\n", problems.Take(10));
+            return false;
+        }
+        catch (Exception ex)
+        {
+            // تعذر قراءة/كتابة البيان (DPAPI أو صلاحيات): لا نمنع التشغيل، ونسجّل السبب
+            Log("Integrity check error: " + ex.Message);
+            return true;
+        }
     }
 
     private static IntegrityManifest CaptureManifest()
@@ -75,6 +101,12 @@ public static class AppIntegrityService
             if (relative.StartsWith("GaldaTia.exe.WebView2/", StringComparison.OrdinalIgnoreCase)) continue;
             if (relative.StartsWith("logs/", StringComparison.OrdinalIgnoreCase)) continue;
             if (fileName.Equals("config.json", StringComparison.OrdinalIgnoreCase)) continue;
+            // ملفات يكتبها البرنامج نفسه بجانبه: ليست عبثاً
+            if (fileName.Equals("remember.json", StringComparison.OrdinalIgnoreCase)) continue;
+            if (relative.StartsWith("SYROTRO_Files/", StringComparison.OrdinalIgnoreCase)) continue;
+            if (relative.StartsWith("ClientImages/", StringComparison.OrdinalIgnoreCase)) continue;
+            if (relative.StartsWith("SyrotroData/", StringComparison.OrdinalIgnoreCase)) continue;
+            if (relative.StartsWith("WebView2UserData_backup/", StringComparison.OrdinalIgnoreCase)) continue;
             if (fileName.EndsWith(".log", StringComparison.OrdinalIgnoreCase)) continue;
             if (!allowedExtensions.Contains(extension) &&
                 !fileName.EndsWith(".runtimeconfig.json", StringComparison.OrdinalIgnoreCase) &&

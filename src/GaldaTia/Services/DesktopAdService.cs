@@ -250,7 +250,7 @@ public static class DesktopAdService
         return "";
     }
 
-    private static string ResolveWebsiteBaseUrl()
+    internal static string ResolveWebsiteBaseUrl()
     {
         try
         {
