@@ -47,7 +47,7 @@ public static class AppIntegrityService
             var problems = Compare(baseline, current);
             if (problems.Count == 0) return true;
 
-            Log("Integrity check failed: " + string.Join("; ", problems));
+            Log($"Integrity check failed (manifest {GetManifestPath()}): " + string.Join("; ", problems));
             message = "تم اكتشاف تغيير في ملفات البرنامج، لذلك لن يعمل البرنامج. أعد تثبيته من المصدر الرسمي.\n\n" +
                       string.Join("\n", problems.Take(10));
             return false;
@@ -105,8 +105,9 @@ public static class AppIntegrityService
             if (fileName.Equals("remember.json", StringComparison.OrdinalIgnoreCase)) continue;
             if (relative.StartsWith("SYROTRO_Files/", StringComparison.OrdinalIgnoreCase)) continue;
             if (relative.StartsWith("ClientImages/", StringComparison.OrdinalIgnoreCase)) continue;
-            if (relative.StartsWith("SyrotroData/", StringComparison.OrdinalIgnoreCase)) continue;
-            if (relative.StartsWith("WebView2UserData_backup/", StringComparison.OrdinalIgnoreCase)) continue;
+            // بيانات الواجهة وجلسة المتصفح حين يكون مسار التخزين داخل مجلد البرنامج
+            if (relative.Contains("SyrotroData/", StringComparison.OrdinalIgnoreCase)) continue;
+            if (relative.Contains("WebView2UserData", StringComparison.OrdinalIgnoreCase)) continue;
             if (fileName.EndsWith(".log", StringComparison.OrdinalIgnoreCase)) continue;
             if (!allowedExtensions.Contains(extension) &&
                 !fileName.EndsWith(".runtimeconfig.json", StringComparison.OrdinalIgnoreCase) &&
