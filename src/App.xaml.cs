@@ -50,6 +50,9 @@ namespace GaldaTia
                 Shutdown();
                 return;
             }
+#if DEBUG
+            DatabaseSeeder.SeedIfEmpty();
+#endif
 
             if (!AppIntegrityService.VerifyOrInitialize(out var integrityMessage))
             {

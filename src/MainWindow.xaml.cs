@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using GaldaTia.Models;
 using GaldaTia.ViewModels;
 using GaldaTia.Views;
 
@@ -11,6 +12,28 @@ namespace GaldaTia
         {
             InitializeComponent();
             DataContext = new MainViewModel();
+            SetView(new DashboardView());
+        }
+
+        // ── لوحة التحكم والتنبيهات والمستخدمون والإعدادات ──
+        private void Dashboard_Click(object sender, RoutedEventArgs e) => SetView(new DashboardView());
+        private void Alerts_Click(object sender, RoutedEventArgs e) =>
+            SetView(new DashboardAlertsView { DataContext = new DashboardAlertsViewModel { NavigateAction = Navigate } });
+        private void Users_Click(object sender, RoutedEventArgs e) => SetView(new UserManagementView());
+        private void SocialMedia_Click(object sender, RoutedEventArgs e) => SetView(new SocialMediaView());
+
+        // الإعدادات محمية بكلمة مرور المكتب (Setting.UserPassword)
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new PasswordDialog { Owner = this };
+            if (dlg.ShowDialog() != true) return;
+            using (var ctx = new SyrotroDbContext())
+                if (dlg.EnteredPassword != (ctx.Settings.FirstOrDefault()?.UserPassword ?? "1234"))
+                {
+                    MessageBox.Show("❌ كلمة مرور المكتب غير صحيحة.", "الإعدادات", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+            SetView(new SettingsView());
         }
 
         /// <summary>عرض شاشة في منطقة المحتوى.</summary>

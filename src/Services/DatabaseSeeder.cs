@@ -65,8 +65,8 @@ namespace GaldaTia.Services
         {
             try
             {
-                Exec(conn, @"INSERT OR IGNORE INTO Branches (Name, Address, Phone, ManagerName, IsActive)
-                             VALUES ('المكتب الرئيسي', 'الرياض — شارع الملك فهد', '0114001234', 'مدير تجريبي', 1)");
+                Exec(conn, @"INSERT OR IGNORE INTO Branches (Name, Address, Phone, ManagerName, IsActive, CreatedAt)
+                             VALUES ('المكتب الرئيسي', 'الرياض — شارع الملك فهد', '0114001234', 'مدير تجريبي', 1, datetime('now'))");
                 Exec(conn, @"INSERT OR IGNORE INTO LookupCategories (Id, Name) VALUES ('Branch', 'الفروع')");
                 Exec(conn, @"INSERT OR IGNORE INTO LookupItems (CategoryId, Name, IsActive, SortOrder) VALUES ('Branch', 'المكتب الرئيسي', 1, 1)");
                 return 1;
@@ -84,6 +84,7 @@ namespace GaldaTia.Services
                 string accHash     = Sha256("accountant123");
 
                 Exec(conn, $"UPDATE Users SET PasswordHash='{adminHash}' WHERE Name='admin'");
+                Exec(conn, $"INSERT INTO Users (Name, Mobile, Email, PasswordHash, Permissions) SELECT 'admin','','','{adminHash}','admin' WHERE NOT EXISTS (SELECT 1 FROM Users WHERE Name='admin')");
 
                 Exec(conn, $@"INSERT OR IGNORE INTO Users (Name, Mobile, Email, PasswordHash, Permissions)
                     VALUES ('مدير_فرع', '0500000002', 'br@office.example', '{mgrHash}',
@@ -103,16 +104,16 @@ namespace GaldaTia.Services
             try
             {
                 Exec(conn, @"INSERT INTO Clients
-                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage)
-                    VALUES ('مالك تجريبي','1085432100','0531234567','الرياض — حي النزهة','مالك','2000000',0,0,100)");
+                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage, AgentSharePercentage)
+                    VALUES ('مالك تجريبي','1085432100','0531234567','الرياض — حي النزهة','مالك','2000000',0,0,100,0)");
 
                 Exec(conn, @"INSERT INTO Clients
-                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage)
-                    VALUES ('مستأجر تجريبي','1075319821','0551122334','الرياض — حي الملقا','مستأجر','800000',0,0,100)");
+                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage, AgentSharePercentage)
+                    VALUES ('مستأجر تجريبي','1075319821','0551122334','الرياض — حي الملقا','مستأجر','800000',0,0,100,0)");
 
                 Exec(conn, @"INSERT INTO Clients
-                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage)
-                    VALUES ('شركة الفجر التجارية','3001234567','0114445566','الرياض — طريق الملك عبدالله','مستأجر','5000000',0,0,100)");
+                    (Name, IdentityNumber, Mobile, Address, Role, MaxFinancialCapacity, IsGroup, IsCompleted, SharePercentage, AgentSharePercentage)
+                    VALUES ('شركة الفجر التجارية','3001234567','0114445566','الرياض — طريق الملك عبدالله','مستأجر','5000000',0,0,100,0)");
                 return 1;
             }
             catch { return 0; }
@@ -126,11 +127,13 @@ namespace GaldaTia.Services
                 Exec(conn, @"INSERT INTO Properties
                     (Type, OfferType, Price, City, District, ConstructionStatus, IsArchived,
                      SubType, OwnershipDocument, TotalArea, AreaUnit, SaleStatus,
-                     OwnerName, NumberOfStreets, CommissionRate, OwnerClientId)
+                     OwnerName, NumberOfStreets, CommissionRate, OwnerClientId,
+                     HasNorthFacade, HasSouthFacade, HasEastFacade, HasWestFacade, HasCourtPOA, HasOfficePOA,
+                     RoomsCount, IsCashPayment, IsDeferredPayment, IsInstallmentPayment, InstallmentPrice, SoldPrice)
                     VALUES
                     ('سكني','إيجار',120000,'الرياض','حي النزهة','جاهزة',0,
                      'عمارة','صك طابو',800,'م2','مؤجر',
-                     'مالك تجريبي',2,2.5,1)");
+                     'مالك تجريبي',2,2.5,1, 0,0,0,0,0,0, 0,1,0,0,0,0)");
                 return LastInsertId(conn);
             }
             catch { return 1; }
@@ -144,11 +147,13 @@ namespace GaldaTia.Services
                 Exec(conn, @"INSERT INTO Properties
                     (Type, OfferType, Price, City, District, ConstructionStatus, IsArchived,
                      SubType, OwnershipDocument, TotalArea, AreaUnit, SaleStatus,
-                     OwnerName, NumberOfStreets, CommissionRate, OwnerClientId)
+                     OwnerName, NumberOfStreets, CommissionRate, OwnerClientId,
+                     HasNorthFacade, HasSouthFacade, HasEastFacade, HasWestFacade, HasCourtPOA, HasOfficePOA,
+                     RoomsCount, IsCashPayment, IsDeferredPayment, IsInstallmentPayment, InstallmentPrice, SoldPrice)
                     VALUES
                     ('تجاري','إيجار',350000,'الرياض','طريق الملك عبدالله','جاهزة',0,
                      'مجمع تجاري','صك طابو',2500,'م2','مؤجر',
-                     'مالك تجريبي',4,2.5,1)");
+                     'مالك تجريبي',4,2.5,1, 0,0,0,0,0,0, 0,1,0,0,0,0)");
                 return LastInsertId(conn);
             }
             catch { return 2; }
@@ -170,8 +175,8 @@ namespace GaldaTia.Services
             {
                 try
                 {
-                    var cols = new List<string> { "PropertyId" };
-                    var vals = new List<string> { propId.ToString() };
+                    var cols = new List<string> { "PropertyId", "Length", "Width" };
+                    var vals = new List<string> { propId.ToString(), "10", (area / 10).ToString(System.Globalization.CultureInfo.InvariantCulture) };
 
                     if (hasUnitNumber) { cols.Add("UnitNumber"); vals.Add($"'{num}'"); }
                     if (hasUnitType)   { cols.Add("UnitType");   vals.Add($"'{type}'"); }
@@ -209,6 +214,7 @@ namespace GaldaTia.Services
             bool hasStatus      = ColumnExists(conn, "Contracts", "Status");
             bool hasNumInstall  = ColumnExists(conn, "Contracts", "NumberOfInstallments");
             bool hasRentPeriod  = ColumnExists(conn, "Contracts", "RentPeriod");
+            bool hasCreatedAt   = ColumnExists(conn, "Contracts", "CreatedAt");
 
             void addContract(int clientId, long propId, string start, string end,
                              decimal rent, decimal baseRent, decimal tax,
@@ -216,11 +222,15 @@ namespace GaldaTia.Services
             {
                 try
                 {
-                    var cols = new List<string> { "ClientId", "PropertyId", "ContractType", "StartDate", "EndDate", "Notes", "CreatedAt" };
+                    string amt = rent.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    var cols = new List<string> { "ClientId", "PropertyId", "ContractType", "StartDate", "EndDate", "Notes",
+                        "TotalAmount", "PeriodicRentAmount", "DepositAmount", "CollectionByOffice", "CollectionCommRate", "CommissionRate",
+                        "CommissionAmount", "CommissionPaidToTreasury", "EarnestAmount", "LedgerProcessed", "SeasonDays" };
                     var vals = new List<string>
                     {
                         clientId.ToString(), propId.ToString(), "'إيجار'",
-                        $"'{start}'", $"'{end}'", $"'{notes}'", $"'{today}'"
+                        $"'{start}'", $"'{end}'", $"'{notes}'",
+                        amt, amt, "0", "0", "5", "2.5", "0", "0", "0", "0", "0"
                     };
 
                     if (hasRentAmount) { cols.Add("RentAmount");          vals.Add(rent.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
@@ -229,6 +239,7 @@ namespace GaldaTia.Services
                     if (hasStatus)     { cols.Add("Status");              vals.Add($"'{status}'"); }
                     if (hasNumInstall) { cols.Add("NumberOfInstallments"); vals.Add("12"); }
                     if (hasRentPeriod) { cols.Add("RentPeriod");           vals.Add("12"); }
+                    if (hasCreatedAt)  { cols.Add("CreatedAt");            vals.Add($"'{today}'"); }
 
                     Exec(conn, $"INSERT INTO Contracts ({string.Join(",", cols)}) VALUES ({string.Join(",", vals)})");
                 }
@@ -298,12 +309,12 @@ namespace GaldaTia.Services
 
             var tickets = new[]
             {
-                (PropId: p1Id, TenantId: 2, Desc: "تسريب مياه في دورة المياه الرئيسية — الوحدة الأولى",
+                (PropId: p1Id, TenantId: 2, Title: "تسريب مياه", Desc: "تسريب مياه في دورة المياه الرئيسية — الوحدة الأولى",
                  Est: 800m,  Final: 0m,   Status: "Open",       Created: today,    Resolved: (string)null),
-                (PropId: p1Id, TenantId: 2, Desc: "عطل في مكيف الهواء — الوحدة الثانية",
+                (PropId: p1Id, TenantId: 2, Title: "عطل مكيف", Desc: "عطل في مكيف الهواء — الوحدة الثانية",
                  Est: 1500m, Final: 0m,   Status: "InProgress", Created: weekAgo,  Resolved: (string)null),
-                (PropId: p2Id, TenantId: 3, Desc: "إعادة طلاء الواجهة الخارجية للمجمع التجاري",
-                 Est: 12000m, Final: 11800m, Status: "Closed", Created: monthAgo, Resolved: resolved),
+                (PropId: p2Id, TenantId: 3, Title: "طلاء الواجهة", Desc: "إعادة طلاء الواجهة الخارجية للمجمع التجاري",
+                 Est: 12000m, Final: 11800m, Status: "Resolved", Created: monthAgo, Resolved: resolved),
             };
 
             foreach (var t in tickets)
@@ -312,15 +323,15 @@ namespace GaldaTia.Services
                 {
                     var cols = new List<string>
                     {
-                        "PropertyId", "IssueDescription", "EstimatedCost",
-                        "FinalCost", "Status", "CreatedAt", "Notes"
+                        "PropertyId", "IssueTitle", "IssueDescription", "EstimatedCost",
+                        "FinalCost", "Status", "CreatedAt", "Notes", "DeductFromOwnerLedger"
                     };
                     var vals = new List<string>
                     {
-                        t.PropId.ToString(), $"'{t.Desc}'",
+                        t.PropId.ToString(), $"'{t.Title}'", $"'{t.Desc}'",
                         t.Est.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         t.Final.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        $"'{t.Status}'", $"'{t.Created}'", "''"
+                        $"'{t.Status}'", $"'{t.Created}'", "''", "0"
                     };
 
                     if (tenantIdCol != null)

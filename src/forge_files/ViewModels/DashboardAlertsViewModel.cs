@@ -143,7 +143,7 @@ namespace GaldaTia.ViewModels
                         if (!DateTime.TryParse(ch.DueDate, out var due)) continue;
                         int daysDue = (due - today).Days;
                         if (daysDue > 7) continue;
-                        bool exists = Alerts.Any(a => a.RelatedEntityType == "Check" && a.RelatedEntityId == ch.Id);
+                        bool exists = Alerts.Any(a => a.RelatedEntityType == "PostDatedCheck" && a.RelatedEntityId == ch.Id);
                         if (exists) continue;
                         var sev = daysDue < 0 ? "critical" : "warning";
                         Alerts.Add(new AlertItem
@@ -154,7 +154,7 @@ namespace GaldaTia.ViewModels
                                 ? $"🏦 شيك متأخر — رقم {ch.CheckNumber}"
                                 : $"🏦 شيك يستحق خلال {daysDue} أيام",
                             Body      = $"البنك: {ch.BankName} — المبلغ: {ch.Amount:N2} ر.س — تاريخ الاستحقاق: {ch.DueDate}",
-                            RelatedEntityType = "Check",
+                            RelatedEntityType = "PostDatedCheck",
                             RelatedEntityId   = ch.Id,
                             TriggerDate       = now
                         });
@@ -211,27 +211,14 @@ namespace GaldaTia.ViewModels
                 "الصيانة" => Alerts.Where(a => a.AlertType == "maintenance_open"),
                 _         => Alerts.AsEnumerable()
             };
-            foreach (var i in items.OrderByDescending(a => a.Severity).ThenBy(a => a.TriggerDate))
+            foreach (var i in items.OrderBy(a => a.Severity == "critical" ? 0 : a.Severity == "warning" ? 1 : 2).ThenBy(a => a.TriggerDate))
                 FilteredList.Add(i);
         }
 
         private void NavigateToAlert(object? param)
         {
             if (param is not AlertItem alert) return;
-            alert.IsRead = true;
-            UnreadCount  = Alerts.Count(a => a.IsUnread);
-
-            // Mark in DB
-            if (alert.Id > 0)
-            {
-                try
-                {
-                    using var ctx  = new SyrotroDbContext();
-                    var dbRec      = ctx.DashboardAlerts.Find(alert.Id);
-                    if (dbRec != null) { dbRec.IsRead = true; ctx.SaveChanges(); }
-                }
-                catch { }
-            }
+            MarkRead(alert);
 
             // Navigate
             string dest = alert.AlertType switch
@@ -291,7 +278,19 @@ namespace GaldaTia.ViewModels
         {
             if (param is not AlertItem alert) return;
             alert.IsRead = true;
-            UnreadCount = Alerts.Count(a => a.IsUnread);
+            UnreadCount  = Alerts.Count(a => a.IsUnread);
+
+            // Mark in DB
+            if (alert.Id > 0)
+            {
+                try
+                {
+                    using var ctx  = new SyrotroDbContext();
+                    var dbRec      = ctx.DashboardAlerts.Find(alert.Id);
+                    if (dbRec != null) { dbRec.IsRead = true; ctx.SaveChanges(); }
+                }
+                catch { }
+            }
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;

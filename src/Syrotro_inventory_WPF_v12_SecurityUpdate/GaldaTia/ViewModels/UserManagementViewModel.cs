@@ -125,6 +125,7 @@ namespace GaldaTia.ViewModels
         // ── إضافة مستخدم ──
         private void AddUser()
         {
+            if (DemoRefusesAddingUsers()) return;
             if (string.IsNullOrWhiteSpace(NewName) || string.IsNullOrWhiteSpace(NewPassword))
             { Status = "⚠️ الاسم وكلمة المرور مطلوبان."; return; }
 
@@ -262,6 +263,14 @@ namespace GaldaTia.ViewModels
         }
 
         // ── مساعدات ──
+        // النسخة التجريبية لا تضيف موظفين (كما في UsersViewModel)
+        internal static bool DemoRefusesAddingUsers()
+        {
+            if (App.IsAppActivated) return false;
+            MessageBox.Show("عذراً، إضافة الموظفين غير متاحة في النسخة التجريبية (Demo). الرجاء تفعيل البرنامج.", "تنبيه الحماية", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return true;
+        }
+
         private static string BuildPermsWithMeta(string role, int branchId, string branchName)
         {
             var basePerms = AppSession.BuildPermissionsForRole(role);

@@ -59,7 +59,7 @@ namespace GaldaTia.ViewModels
             using (var sha256 = System.Security.Cryptography.SHA256.Create())
             {
                 var hashedBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(NewUser.PasswordHash ?? ""));
-                NewUser.PasswordHash = Convert.ToHexString(hashedBytes).ToLower();
+                NewUser.PasswordHash = Convert.ToHexString(hashedBytes);
             }
             
             dbContext.Users.Add(NewUser);

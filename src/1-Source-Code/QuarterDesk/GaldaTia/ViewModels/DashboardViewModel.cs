@@ -88,6 +88,7 @@ namespace GaldaTia.ViewModels
                 // KPIs
                 var activeProperties = ctx.Properties.Where(p => !p.IsArchived).ToList();
                 TotalProperties = activeProperties.Count;
+                TotalClients = ctx.Clients.Count();
                 
                 ActiveContracts = ctx.Contracts.Count(c => c.EndDate >= DateTime.Now);
 
@@ -96,12 +97,12 @@ namespace GaldaTia.ViewModels
                 int y = DateTime.Now.Year;
                 MonthlyRevenue = ctx.TreasuryTransactions
                                     .Where(t => t.TransactionDate.Month == m && t.TransactionDate.Year == y && t.Type.Contains("إيراد"))
-                                    .Sum(t => t.Amount) ?? 0;
+                                    .Sum(t => t.Amount);
 
                 // Occupancy Calculation
                 if (TotalProperties > 0)
                 {
-                    var rentedPropertyIds = ctx.Contracts.Select(c => c.PropertyId).Distinct().Count();
+                    var rentedPropertyIds = ctx.Contracts.Where(c => c.EndDate >= DateTime.Now).Select(c => c.PropertyId).Distinct().Count();
                     double occupancyRatio = (double)rentedPropertyIds / TotalProperties * 100;
                     RentedPercentage = $"مؤجر: {Math.Round(occupancyRatio, 1)}%";
                     VacantPercentage = $"شاغر: {Math.Round(100 - occupancyRatio, 1)}%";
@@ -202,8 +203,8 @@ namespace GaldaTia.ViewModels
                                  $"والتي تستحق بتاريخ: {inst.DueDate:yyyy-MM-dd}\n" +
                                  $"نرجو المبادرة بالسداد. شكراً لتعاونكم.";
                                  
-                string url = $"https://wa.me/{mobile}?text={Uri.EscapeDataString(message)}";
-                Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
+                // نافذة التأكيد والتعديل تفتح واتساب بنفسها
+                new Views.WhatsAppReminderDialog(client.Name, mobile, message).ShowDialog();
             }
             catch (Exception ex)
             {
