@@ -278,7 +278,7 @@ namespace GaldaTia.ViewModels
         {
             if (param is not AlertItem alert) return;
             alert.IsRead = true;
-            UnreadCount  = Alerts.Count(a => a.IsUnread);
+            UnreadCount = Alerts.Count(a => a.IsUnread);
 
             // Mark in DB
             if (alert.Id > 0)
