@@ -96,7 +96,8 @@ namespace GaldaTia.ViewModels
                     query = query.Where(p => districts.Any(d => (p.District ?? "").Contains(d)));
                 }
 
-                if (!string.IsNullOrWhiteSpace(req.FurnishingStatus))
+                // "كلاهما" = مفروش أو غير مفروش: لا يُصفّى
+                if (!string.IsNullOrWhiteSpace(req.FurnishingStatus) && req.FurnishingStatus.Trim() != "كلاهما")
                     query = query.Where(p => (p.FurnishingStatus ?? "").Trim() == req.FurnishingStatus.Trim());
 
                 if (req.MinRooms > 0)
@@ -223,4 +224,6 @@ namespace GaldaTia.ViewModels
             Reason = reason;
         }
     }
+
+    public enum ClientRequestMatchCategory { WithinBudget, Negotiable, Rejected }
 }
