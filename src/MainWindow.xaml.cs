@@ -43,6 +43,7 @@ namespace GaldaTia
         /// <summary>فتح بوابة الموقع على عنوان الموقع المحفوظ في إعدادات الواجهة.</summary>
         private void Portal_Click(object sender, RoutedEventArgs e) =>
             new SyrotroV2PortalWindow(DesktopAdService.ResolveWebsiteBaseUrl()).Show();
+        private void Clients_Click(object sender, RoutedEventArgs e) => SetView(new ClientsView());
 
         /// <summary>التنقل بمفتاح الشاشة (من التنبيهات ولوحة التحكم).</summary>
         public void Navigate(string key)
