@@ -16,6 +16,8 @@ namespace GaldaTia
         /// <summary>عرض شاشة في منطقة المحتوى.</summary>
         public void SetView(UserControl view) => MainContent.Content = view;
 
+        private void Properties_Click(object sender, RoutedEventArgs e) => SetView(new PropertiesView());
+
         /// <summary>التنقل بمفتاح الشاشة (من التنبيهات ولوحة التحكم).</summary>
         public void Navigate(string key)
         {

@@ -281,7 +281,8 @@ namespace GaldaTia.ViewModels
 
         private void CalculateTotalPercentage() => TotalPercentage = Ownerships.Sum(o => o.Percentage);
 
-        private bool CanSaveProperty(object _) => Ownerships.Count > 0 && TotalPercentage == 100m;
+        private bool _saved; // بعد الحفظ الناجح لا يُعاد إضافة السجل نفسه
+        private bool CanSaveProperty(object _) => !_saved && Ownerships.Count > 0 && TotalPercentage == 100m;
 
         private void SaveProperty(object _)
         {
@@ -309,6 +310,7 @@ namespace GaldaTia.ViewModels
                 }
 
                 var ownershipModels = Ownerships.Select(r => new Ownership { ClientId = r.ClientId, Percentage = r.Percentage }).ToList();
+                CurrentProperty.OwnerClientId = Ownerships.OrderByDescending(o => o.Percentage).First().ClientId; // المالك الأكبر حصة (ملف العميل يقرأه)
                 CurrentProperty.Coordinates = Coordinates.ToList();
                 CurrentProperty.Units = Units.ToList();
                 CurrentProperty.Ownerships = ownershipModels;
@@ -318,29 +320,33 @@ namespace GaldaTia.ViewModels
                 if (CurrentProperty.IsInstallmentPayment) CurrentProperty.PropertyInstallments = PropertyInstallments.ToList();
                 else CurrentProperty.PropertyInstallments = new System.Collections.Generic.List<PropertyInstallment>();
 
+                var tempDir = GetPropertyBaseDir();
                 int newId;
                 using (var db = new SyrotroDbContext())
                 {
                     db.Properties.Add(CurrentProperty);
                     db.SaveChanges();
                     newId = CurrentProperty.Id;
+                    RenameTempFolder(tempDir, newId);
+                    db.SaveChanges();
                 }
-
-                RenameTempFolder(newId);
+                _saved = true;
 
                 System.Windows.MessageBox.Show($"✅ تم حفظ العقار رقم ({newId}) بجميع تفاصيله بنجاح!\nمجلد الملفات: SYROTRO_Files\\Property_{newId}", "نجاح", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
             catch (Exception ex) { System.Windows.MessageBox.Show("خطأ عند حفظ العقار:\n" + ex.Message + "\n" + ex.InnerException?.Message, "خطأ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); }
         }
 
-        private void RenameTempFolder(int propertyId)
+        // ينقل المجلد المؤقت لهذا العقار إلى Property_{id} ويحدّث المسارات المحفوظة التي تشير إليه
+        private void RenameTempFolder(string tempDir, int propertyId)
         {
             try
             {
-                var baseDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYROTRO_Files");
-                var tempDirs = Directory.GetDirectories(baseDir, "Property_NEW_*");
-                var newDir = Path.Combine(baseDir, $"Property_{propertyId}");
-                if (!Directory.Exists(newDir) && tempDirs.Length > 0) Directory.Move(tempDirs[0], newDir);
+                var newDir = Path.Combine(Path.GetDirectoryName(tempDir), $"Property_{propertyId}");
+                if (Directory.Exists(newDir)) return;
+                Directory.Move(tempDir, newDir);
+                foreach (var a in CurrentProperty.Attachments) a.FilePath = a.FilePath.Replace(tempDir, newDir);
+                CurrentProperty.KmzFilePath = CurrentProperty.KmzFilePath?.Replace(tempDir, newDir);
             }
             catch { }
         }
@@ -589,6 +595,9 @@ namespace GaldaTia.ViewModels
             catch (Exception ex) { System.Windows.MessageBox.Show("خطأ في الملف:\n" + ex.Message, "خطأ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); }
         }
 
+        // مجلد مؤقت واحد للعقار الجديد طوال الجلسة (يُنقل إلى Property_{id} عند الحفظ)
+        private readonly string _tempFolderName = $"Property_NEW_{DateTime.Now:yyyyMMdd_HHmmss}";
+
         private string GetPropertyBaseDir()
         {
             string baseFolder = SaveFolderPath;
@@ -599,7 +608,7 @@ namespace GaldaTia.ViewModels
             }
             if (string.IsNullOrWhiteSpace(baseFolder)) baseFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYROTRO_Files");
 
-            string folderName = CurrentProperty.Id > 0 ? $"Property_{CurrentProperty.Id}" : $"Property_NEW_{DateTime.Now:yyyyMMdd_HHmmss}";
+            string folderName = CurrentProperty.Id > 0 ? $"Property_{CurrentProperty.Id}" : _tempFolderName;
             var propDir = Path.Combine(baseFolder, folderName);
             Directory.CreateDirectory(Path.Combine(propDir, "ملفات"));
             Directory.CreateDirectory(Path.Combine(propDir, "صور"));

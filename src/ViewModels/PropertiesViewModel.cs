@@ -232,18 +232,8 @@ namespace GaldaTia.ViewModels
 			}
 		}
 
-		private void OpenFolder(object? parameter)
-		{
-			if (parameter is not Property p) return;
-			try
-			{
-				string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-				string propertyFolder = Path.Combine(baseDir, "SYROTRO_Files", "Properties", p.Id.ToString());
-				Directory.CreateDirectory(propertyFolder);
-				Process.Start("explorer.exe", propertyFolder);
-			}
-			catch { }
-		}
+		// مجلد العقار هو نفسه مجلد المستندات: {DocumentsBasePath|SYROTRO_Files}\Property_{id}
+		private void OpenFolder(object? parameter) => OpenDocuments(parameter);
 
 		/// <summary>
 		/// فتح مجلد مستندات العقار في مسار قابل للتخصيص من الإعدادات.

@@ -32,6 +32,26 @@ namespace GaldaTia.Views
 
         private void OpenOfficeAuthorizationDialog(Property prop)
         {
+            var dlg = new OfficeAuthorizationWindow(prop, LoadOwnerships(prop), PropertyDir(prop)) { Owner = Window.GetWindow(this) };
+            dlg.ShowDialog();
+        }
+
+        private void Acknowledgment_Click(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is not Property prop) return;
+            var dlg = new PrintAcknowledgmentWindow(prop, LoadOwnerships(prop), prop.Id, PropertyDir(prop)) { Owner = Window.GetWindow(this) };
+            dlg.ShowDialog();
+        }
+
+        private void Brokers_Click(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is not Property prop) return;
+            var dlg = new PropertyBrokersWindow(prop.Id) { Owner = Window.GetWindow(this) };
+            dlg.ShowDialog();
+        }
+
+        private static System.Collections.ObjectModel.ObservableCollection<GaldaTia.ViewModels.OwnershipRow> LoadOwnerships(Property prop)
+        {
             var ownerships = new System.Collections.ObjectModel.ObservableCollection<GaldaTia.ViewModels.OwnershipRow>();
             try
             {
@@ -54,7 +74,11 @@ namespace GaldaTia.Views
                 }
             }
             catch { }
+            return ownerships;
+        }
 
+        private static string PropertyDir(Property prop)
+        {
             string baseDir;
             try
             {
@@ -66,9 +90,7 @@ namespace GaldaTia.Views
 
             string propertyDir = System.IO.Path.Combine(baseDir, $"Property_{prop.Id}");
             System.IO.Directory.CreateDirectory(propertyDir);
-
-            var dlg = new OfficeAuthorizationWindow(prop, ownerships, propertyDir) { Owner = Window.GetWindow(this) };
-            dlg.ShowDialog();
+            return propertyDir;
         }
 
         private void AddProperty_Click(object sender, RoutedEventArgs e)

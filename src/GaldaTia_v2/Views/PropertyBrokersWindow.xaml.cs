@@ -8,7 +8,7 @@ using GaldaTia.ViewModels;
 
 namespace GaldaTia.Views;
 
-public partial class PropertyBrokersWindow : Window
+public partial class PropertyBrokersWindow : Window, INotifyPropertyChanged
 {
     private readonly int _propertyId;
     public string PropertyTitle { get; set; } = "";
