@@ -44,6 +44,7 @@ namespace GaldaTia
         private void Portal_Click(object sender, RoutedEventArgs e) =>
             new SyrotroV2PortalWindow(DesktopAdService.ResolveWebsiteBaseUrl()).Show();
         private void Clients_Click(object sender, RoutedEventArgs e) => SetView(new ClientsView());
+        private void Properties_Click(object sender, RoutedEventArgs e) => SetView(new PropertiesView());
 
         /// <summary>التنقل بمفتاح الشاشة (من التنبيهات ولوحة التحكم).</summary>
         public void Navigate(string key)
