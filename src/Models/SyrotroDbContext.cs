@@ -254,7 +254,13 @@ namespace GaldaTia.Models
                 ("Contracts", "Witness2Identity", "TEXT NOT NULL DEFAULT ''"),
                 ("Contracts", "Witness1ImagePath", "TEXT NOT NULL DEFAULT ''"),
                 ("Contracts", "Witness2ImagePath", "TEXT NOT NULL DEFAULT ''"),
-                ("Contracts", "ContractImagePath", "TEXT NOT NULL DEFAULT ''")
+                ("Contracts", "ContractImagePath", "TEXT NOT NULL DEFAULT ''"),
+                // أعمدة تقارير الضرائب وربحية الفروع
+                ("Contracts", "TaxType", "TEXT"),
+                ("Contracts", "BaseRentAmount", "REAL"),
+                ("Contracts", "TaxAmount", "REAL"),
+                ("Contracts", "CreatedAt", "TEXT"),
+                ("MaintenanceTickets", "BranchName", "TEXT")
             };
 
             foreach (var (tableName, columnName, colDef) in alterStatements)
@@ -281,6 +287,20 @@ namespace GaldaTia.Models
                 }
                 catch { }
             }
+
+            // ── Vouchers: السندات كما تقرؤها التقارير = حركات الخزينة (المصروف بالسالب) ──
+            try
+            {
+                using var cmd = conn.CreateCommand();
+                cmd.CommandText = @"
+                    CREATE VIEW IF NOT EXISTS ""Vouchers"" AS
+                    SELECT ""Id"", ""TransactionDate"" AS ""CreatedAt"", ""Description"", NULL AS ""Notes"", ""Type"",
+                           CASE WHEN ""Type"" = 'مصروف' THEN -CAST(""Amount"" AS REAL) ELSE CAST(""Amount"" AS REAL) END AS ""Amount"",
+                           NULL AS ""BranchId"", NULL AS ""BranchName""
+                    FROM ""Treasury"";";
+                cmd.ExecuteNonQuery();
+            }
+            catch (Exception ex) { System.Diagnostics.Debug.WriteLine("[Vouchers] " + ex.Message); }
 
             try
             {
