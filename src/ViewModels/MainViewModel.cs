@@ -60,11 +60,12 @@ namespace GaldaTia.ViewModels
         public ICommand NavigateToChecksCommand { get; }
         public ICommand NavigateToMaintenanceCommand { get; }
         public ICommand RefreshNotificationsCommand { get; }
+        public System.Action<string>? NavigateAction { get; set; }
 
         public MainViewModel()
         {
-            NavigateToChecksCommand = new RelayCommand(_ => { });
-            NavigateToMaintenanceCommand = new RelayCommand(_ => { });
+            NavigateToChecksCommand = new RelayCommand(_ => NavigateAction?.Invoke("PostDatedChecks"));
+            NavigateToMaintenanceCommand = new RelayCommand(_ => NavigateAction?.Invoke("Maintenance"));
             RefreshNotificationsCommand = new RelayCommand(_ => LoadNotifications());
 
             LoadWhiteLabelSettings();

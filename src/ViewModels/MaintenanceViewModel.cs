@@ -83,6 +83,9 @@ namespace GaldaTia.ViewModels
         private bool _formDeductOwner = false;
         public bool FormDeductOwner { get => _formDeductOwner; set { _formDeductOwner = value; OnPropertyChanged(); } }
 
+        private string _newTechnicianName = "";
+        public string NewTechnicianName { get => _newTechnicianName; set { _newTechnicianName = value; OnPropertyChanged(); } }
+
         private decimal _finalCost;
         public decimal FinalCost { get => _finalCost; set { _finalCost = value; OnPropertyChanged(); } }
 
@@ -91,6 +94,7 @@ namespace GaldaTia.ViewModels
         public ICommand StartProgressCommand { get; }
         public ICommand ResolveTicketCommand { get; }
         public ICommand AssignTechnicianCommand { get; }
+        public ICommand AddTechnicianCommand { get; }
         public ICommand RefreshCommand { get; }
 
         public MaintenanceViewModel()
@@ -99,6 +103,7 @@ namespace GaldaTia.ViewModels
             StartProgressCommand = new RelayCommand(p => StartProgress(p));
             ResolveTicketCommand = new RelayCommand(p => ResolveTicket(p));
             AssignTechnicianCommand = new RelayCommand(p => AssignTechnician(p));
+            AddTechnicianCommand = new RelayCommand(_ => AddTechnician());
             RefreshCommand = new RelayCommand(_ => LoadData());
             LoadData();
         }
@@ -241,6 +246,25 @@ namespace GaldaTia.ViewModels
                 t.TechnicianId = FormTechnicianId;
                 if (t.Status == "Open") t.Status = "InProgress";
                 db.SaveChanges();
+                LoadData();
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show("خطأ: " + ex.Message, "خطأ",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        // إضافة فني إلى دليل الفنيين ليُختار في البلاغ أو يُسند إليه
+        private void AddTechnician()
+        {
+            if (string.IsNullOrWhiteSpace(NewTechnicianName)) return;
+            try
+            {
+                using var db = new SyrotroDbContext();
+                db.TechnicianDirectory.Add(new TechnicianDirectory { Name = NewTechnicianName.Trim() });
+                db.SaveChanges();
+                NewTechnicianName = "";
                 LoadData();
             }
             catch (System.Exception ex)

@@ -147,8 +147,8 @@ namespace GaldaTia.ViewModels
         // ---- تقرير الضرائب ----
         private void RunTaxReport()
         {
-            var from   = FromDate.ToString("yyyy-MM-dd");
-            var to     = ToDate.ToString("yyyy-MM-dd");
+            var from   = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var to     = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var branch = AppSession.EffectiveBranchId;
             if (SelectedBranch?.Id > 0) branch = SelectedBranch!.Id;
 
@@ -211,8 +211,8 @@ ORDER BY GrandTotal DESC";
         // ---- تقرير ربحية الفروع ----
         private void RunBranchPL()
         {
-            var from = FromDate.ToString("yyyy-MM-dd");
-            var to   = ToDate.ToString("yyyy-MM-dd");
+            var from = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var to   = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
             using var conn = GetConnection();
             conn.Open();
@@ -309,8 +309,8 @@ GROUP BY BranchName";
         // ---- كشف حساب / دفتر عام ----
         private void RunLedger()
         {
-            var from   = FromDate.ToString("yyyy-MM-dd");
-            var to     = ToDate.ToString("yyyy-MM-dd");
+            var from   = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var to     = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var branch = AppSession.EffectiveBranchId;
             if (SelectedBranch?.Id > 0) branch = SelectedBranch!.Id;
 
@@ -376,8 +376,8 @@ ORDER BY CreatedAt ASC";
             var sql = $@"SELECT
     DATE(TransactionDate) AS TxDate,
     COALESCE(Description,'—') AS Desc,
-    CASE WHEN TransactionType='credit' OR Amount>0 THEN ABS(Amount) ELSE 0 END AS Debit,
-    CASE WHEN TransactionType='debit'  OR Amount<0 THEN ABS(Amount) ELSE 0 END AS Credit
+    CASE WHEN EntryType='credit' THEN ABS(Amount) ELSE 0 END AS Debit,
+    CASE WHEN EntryType='debit'  THEN ABS(Amount) ELSE 0 END AS Credit
 FROM ClientLedger
 WHERE DATE(TransactionDate) BETWEEN @from AND @to
 ORDER BY TransactionDate ASC";
@@ -425,7 +425,6 @@ ORDER BY TransactionDate ASC";
                 var file = Path.Combine(dir, $"{SelectedReport?.Code}_{DateTime.Now:yyyyMMdd_HHmm}.csv");
 
                 var sb = new System.Text.StringBuilder();
-                sb.Append('\uFEFF'); // BOM للعربية في Excel
                 sb.AppendLine(string.Join(",", ColumnHeaders));
                 foreach (var row in Rows)
                     sb.AppendLine(CsvLine(row.Col1, row.Col2, row.Col3, row.Col4, row.Col5));
@@ -588,5 +587,21 @@ ORDER BY TransactionDate ASC";
         public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
         protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? n = null)
             => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(n));
+    }
+
+    public class ReportDef
+    {
+        public string Code  { get; set; } = "";
+        public string Label { get; set; } = "";
+    }
+
+    public class ReportRow
+    {
+        public string Col1 { get; set; } = "";
+        public string Col2 { get; set; } = "";
+        public string Col3 { get; set; } = "";
+        public string Col4 { get; set; } = "";
+        public string Col5 { get; set; } = "";
+        public bool IsTotal { get; set; }
     }
 }

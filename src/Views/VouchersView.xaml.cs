@@ -13,7 +13,7 @@ namespace GaldaTia.Views
             try { InitializeComponent(); }
             catch (Exception ex) { ShowError("InitializeComponent", ex); return; }
 
-            try { DataContext = new VouchersViewModel(); }
+            try { DataContext = new ReceiptViewModel(); }
             catch (Exception ex) { ShowError("DataContext/ViewModel", ex); }
         }
 
@@ -32,8 +32,8 @@ namespace GaldaTia.Views
 
         private void VoucherType_Checked(object sender, RoutedEventArgs e)
         {
-            if (sender is RadioButton rb && DataContext is VouchersViewModel vm)
-                vm.VoucherType = rb.Tag?.ToString() ?? "سند قبض";
+            if (sender is RadioButton rb && DataContext is ReceiptViewModel vm)
+                vm.ReceiptType = rb.Tag?.ToString() ?? "سند قبض";
         }
     }
 }

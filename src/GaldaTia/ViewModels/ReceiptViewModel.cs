@@ -220,14 +220,14 @@ public class ReceiptViewModel : INotifyPropertyChanged
             "سند قبض" =>
                 $"أقرّ أنا المُوقِّع أدناه، مسؤول {on}، بأنني قد استلمتُ من " +
                 $"السيد/ة: {pn}{pt}،\n" +
-                $"مبلغاً وقدره ( {amt} ) — ( {aw} ) فقط لا غير،\n" +
+                $"مبلغاً وقدره ( {amt} ) — ( {aw} )،\n" +
                 $"وذلك عن: {(string.IsNullOrWhiteSpace(pu) ? "المبلغ المذكور" : pu)}، بموجب طريقة الدفع: {pm}.\n" +
                 $"حُرِّر في: {dt}  —  ويُعدّ هذا الإيصال سنداً رسمياً.",
 
             "سند صرف" =>
                 $"أقرّ أنا المُوقِّع أدناه، مسؤول {on}، بأنني قد صرفتُ / دفعتُ إلى " +
                 $"السيد/ة: {pn}{pt}،\n" +
-                $"مبلغاً وقدره ( {amt} ) — ( {aw} ) فقط لا غير،\n" +
+                $"مبلغاً وقدره ( {amt} ) — ( {aw} )،\n" +
                 $"وذلك بموجب: {(string.IsNullOrWhiteSpace(pu) ? "المبلغ المذكور" : pu)}، عبر: {pm}.\n" +
                 $"حُرِّر في: {dt}  —  وهذا سند صرف رسمي.",
 
@@ -466,6 +466,18 @@ public class ReceiptViewModel : INotifyPropertyChanged
                           $"طريقة الدفع: {PaymentMethod}\nالعقد/العقار: {RelatedContract}\n" +
                           $"ملاحظات:     {Notes}\n────────────────────────────────────────\n{ReceiptBody}";
             System.IO.File.WriteAllText(fileName, content, System.Text.Encoding.UTF8);
+            // قيد السند في الخزينة: منها يُحسب رقم الإيصال وتقرأ لوحة التحكم والتقارير
+            using (var db = new SyrotroDbContext())
+            {
+                db.TreasuryTransactions.Add(new TreasuryTransaction
+                {
+                    Type = ReceiptType == "سند صرف" ? "مصروف" : "إيراد",
+                    Amount = Amount,
+                    TransactionDate = ReceiptDate,
+                    Description = $"{ReceiptType} رقم {ReceiptNo} — {PartyName} — {Purpose}"
+                });
+                db.SaveChanges();
+            }
             MessageBox.Show($"✅ تم حفظ الإيصال في:\n{fileName}", "تم الحفظ",
                 MessageBoxButton.OK, MessageBoxImage.Information);
         }
@@ -515,15 +527,19 @@ public class ReceiptViewModel : INotifyPropertyChanged
     {
         if (n == 0) return "صفر";
         if (n < 0) return "سالب " + NumberToArabic(-n);
-        string result = "";
-        if (n >= 1_000_000_000) { result += NumberToArabic(n / 1_000_000_000) + " مليار "; n %= 1_000_000_000; }
-        if (n >= 1_000_000)     { result += NumberToArabic(n / 1_000_000) + " مليون ";     n %= 1_000_000; }
-        if (n >= 1000)          { result += NumberToArabic(n / 1000) + " ألف ";            n %= 1000; }
-        if (n >= 100)           { result += _hundreds[n / 100] + " ";                      n %= 100; }
-        if (n >= 20)            { result += _tens[n / 10] + (n % 10 > 0 ? " و " + _ones[n % 10] : "") + " "; }
-        else if (n > 0)         { result += _ones[n] + " "; }
-        return result.Trim();
+        var parts = new List<string>();
+        if (n >= 1_000_000_000) { parts.Add(Scale(n / 1_000_000_000, "مليار", "ملياران", "مليارات")); n %= 1_000_000_000; }
+        if (n >= 1_000_000)     { parts.Add(Scale(n / 1_000_000, "مليون", "مليونان", "ملايين"));     n %= 1_000_000; }
+        if (n >= 1000)          { parts.Add(Scale(n / 1000, "ألف", "ألفان", "آلاف"));                 n %= 1000; }
+        if (n >= 100)           { parts.Add(_hundreds[n / 100]);                                      n %= 100; }
+        if (n >= 20)            { parts.Add(n % 10 > 0 ? _ones[n % 10] + " و" + _tens[n / 10] : _tens[n / 10]); }
+        else if (n > 0)         { parts.Add(_ones[n]); }
+        return string.Join(" و", parts);
     }
+
+    // ألف / ألفان / ثلاثة آلاف … عشرة آلاف / أحد عشر ألف
+    private static string Scale(long n, string one, string two, string plural) =>
+        n == 1 ? one : n == 2 ? two : NumberToArabic(n) + " " + (n <= 10 ? plural : one);
 
     public event PropertyChangedEventHandler? PropertyChanged;
     protected void OnPropertyChanged([CallerMemberName] string? n = null)
