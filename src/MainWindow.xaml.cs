@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using GaldaTia.Services;
 using GaldaTia.Models;
+using GaldaTia.Services;
 using GaldaTia.ViewModels;
 using GaldaTia.Views;
 
@@ -13,6 +13,7 @@ namespace GaldaTia
         {
             InitializeComponent();
             DataContext = new MainViewModel();
+            ((MainViewModel)DataContext).NavigateAction = Navigate;
             SetView(new DashboardView());
         }
 
@@ -37,14 +38,19 @@ namespace GaldaTia
             SetView(new SettingsView());
         }
 
-        /// <summary>عرض شاشة في منطقة المحتوى.</summary>
-        public void SetView(UserControl view) => MainContent.Content = view;
+        private void Clients_Click(object sender, RoutedEventArgs e) => SetView(new ClientsView());
+        private void Properties_Click(object sender, RoutedEventArgs e) => SetView(new PropertiesView());
+        private void Treasury_Click(object sender, RoutedEventArgs e) => SetView(new TreasuryView());
+        private void Vouchers_Click(object sender, RoutedEventArgs e) => SetView(new FinancialReceiptView());
+        private void Reports_Click(object sender, RoutedEventArgs e) => SetView(new FinancialReportsView());
+        private void Contracts_Click(object sender, RoutedEventArgs e) => Navigate("Contracts");
 
         /// <summary>فتح بوابة الموقع على عنوان الموقع المحفوظ في إعدادات الواجهة.</summary>
         private void Portal_Click(object sender, RoutedEventArgs e) =>
             new SyrotroV2PortalWindow(DesktopAdService.ResolveWebsiteBaseUrl()).Show();
-        private void Clients_Click(object sender, RoutedEventArgs e) => SetView(new ClientsView());
-        private void Properties_Click(object sender, RoutedEventArgs e) => SetView(new PropertiesView());
+
+        /// <summary>عرض شاشة في منطقة المحتوى.</summary>
+        public void SetView(UserControl view) => MainContent.Content = view;
 
         /// <summary>التنقل بمفتاح الشاشة (من التنبيهات ولوحة التحكم).</summary>
         public void Navigate(string key)
@@ -52,9 +58,9 @@ namespace GaldaTia
             switch (key)
             {
                 case "Contracts": SetView(new ContractsView()); break;
+                case "PostDatedChecks": SetView(new PostDatedChecksView()); break;
+                case "Maintenance": SetView(new MaintenanceTicketsView()); break;
             }
         }
-
-        private void Contracts_Click(object sender, RoutedEventArgs e) => Navigate("Contracts");
     }
 }
