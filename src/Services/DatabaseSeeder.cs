@@ -214,7 +214,6 @@ namespace GaldaTia.Services
             bool hasStatus      = ColumnExists(conn, "Contracts", "Status");
             bool hasNumInstall  = ColumnExists(conn, "Contracts", "NumberOfInstallments");
             bool hasRentPeriod  = ColumnExists(conn, "Contracts", "RentPeriod");
-            bool hasCreatedAt   = ColumnExists(conn, "Contracts", "CreatedAt");
 
             void addContract(int clientId, long propId, string start, string end,
                              decimal rent, decimal baseRent, decimal tax,
@@ -223,13 +222,13 @@ namespace GaldaTia.Services
                 try
                 {
                     string amt = rent.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    var cols = new List<string> { "ClientId", "PropertyId", "ContractType", "StartDate", "EndDate", "Notes",
+                    var cols = new List<string> { "ClientId", "PropertyId", "ContractType", "StartDate", "EndDate", "Notes", "CreatedAt",
                         "TotalAmount", "PeriodicRentAmount", "DepositAmount", "CollectionByOffice", "CollectionCommRate", "CommissionRate",
                         "CommissionAmount", "CommissionPaidToTreasury", "EarnestAmount", "LedgerProcessed", "SeasonDays" };
                     var vals = new List<string>
                     {
                         clientId.ToString(), propId.ToString(), "'إيجار'",
-                        $"'{start}'", $"'{end}'", $"'{notes}'",
+                        $"'{start}'", $"'{end}'", $"'{notes}'", $"'{today}'",
                         amt, amt, "0", "0", "5", "2.5", "0", "0", "0", "0", "0"
                     };
 
@@ -239,7 +238,6 @@ namespace GaldaTia.Services
                     if (hasStatus)     { cols.Add("Status");              vals.Add($"'{status}'"); }
                     if (hasNumInstall) { cols.Add("NumberOfInstallments"); vals.Add("12"); }
                     if (hasRentPeriod) { cols.Add("RentPeriod");           vals.Add("12"); }
-                    if (hasCreatedAt)  { cols.Add("CreatedAt");            vals.Add($"'{today}'"); }
 
                     Exec(conn, $"INSERT INTO Contracts ({string.Join(",", cols)}) VALUES ({string.Join(",", vals)})");
                 }
