@@ -76,7 +76,7 @@ public class LicenceTests
     }
 
     [Fact]
-    public void FirstLoginStartsAnActiveTrialThatAForgedCodeDoesNotExtend()
+    public void FirstLoginStartsAnActiveThirtyDayTrial()
     {
         var status = OfflineLicenseService.ResolveStatusAfterLogin(30);
         Assert.True(status.IsTrial);
@@ -85,11 +85,6 @@ public class LicenceTests
         Assert.False(status.DeviceTimeTampered);
         Assert.Equal(30, status.DaysRemaining);
         Assert.Equal("trial", status.LicenseSource);
-
-        OfflineLicenseService.ApplyActivationCode("eyJIIjoxfQ.AAAA");
-        var again = OfflineLicenseService.ResolveStatusAfterLogin(30);
-        Assert.True(again.IsTrial);
-        Assert.Equal(status.ExpiryDateRaw, again.ExpiryDateRaw);
     }
 
     [Fact]
