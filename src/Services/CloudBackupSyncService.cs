@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using GaldaTia.Models;
+using Microsoft.Data.Sqlite;
 
 namespace GaldaTia.Services;
 
@@ -167,7 +168,16 @@ public static class CloudBackupSyncService
 
         if (File.Exists(dbPath))
         {
-            archive.CreateEntryFromFile(dbPath, "database/" + Path.GetFileName(dbPath), CompressionLevel.Optimal);
+            // نسخة متسقة من القاعدة كلها عبر SQLite نفسها (مع ما في ملف WAL، ودون تعارض مع الاتصالات المفتوحة)
+            var dbCopy = Path.Combine(Path.GetTempPath(), $"SyrotroBackup_{Guid.NewGuid():N}.sqlite");
+            using (var source = new SqliteConnection(SyrotroDbContext.GetConnectionString()))
+            using (var copy = new SqliteConnection($"Data Source={dbCopy};Pooling=False"))
+            {
+                source.Open();
+                source.BackupDatabase(copy);
+            }
+            archive.CreateEntryFromFile(dbCopy, "database/" + Path.GetFileName(dbPath), CompressionLevel.Optimal);
+            File.Delete(dbCopy);
         }
 
         if (Directory.Exists(dataRoot))

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Json;
 using GaldaTia.Models;
 using GaldaTia.Services;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace GaldaTia.Tests;
@@ -115,6 +116,11 @@ public class PortalTests
     public void BackupPackageHoldsDatabaseBridgeDataAndMetadata()
     {
         new WebViewBridgeService().Write("clients", "[]");
+        using (var db = new SyrotroDbContext())
+        {
+            db.Settings.Add(new Setting { OfficeName = "مكتب النسخة" });
+            db.SaveChanges();
+        }
 
         var zip = CloudBackupSyncService.CreateManualBackupToFolder(Path.Combine(_home, "backups"));
 
@@ -124,6 +130,15 @@ public class PortalTests
         Assert.Contains("SyrotroData/clients.json", names);
         using var metadata = JsonDocument.Parse(archive.GetEntry("metadata.json")!.Open());
         Assert.Equal(Path.GetFileName(_dbPath), metadata.RootElement.GetProperty("DatabaseFileName").GetString());
+        var copy = Path.Combine(_home, "copy.sqlite");
+        archive.GetEntry("database/" + Path.GetFileName(_dbPath))!.ExtractToFile(copy);
+        using (var conn = new SqliteConnection($"Data Source={copy};Pooling=False"))
+        {
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = "SELECT COUNT(*) FROM Settings WHERE OfficeName = 'مكتب النسخة'";
+            Assert.Equal(1L, cmd.ExecuteScalar());
+        }
         Assert.Throws<InvalidOperationException>(() => CloudBackupSyncService.CreateManualBackupToFolder(""));
     }
 
