@@ -120,7 +120,7 @@ namespace GaldaTia
             var s = SubscriptionState;
             string reason = s == null ? "لم يتم التحقق من الاشتراك (وضع التجربة أو قبل تسجيل الدخول)."
                 : s.DeviceTimeTampered ? "تم إرجاع ساعة الجهاز إلى الخلف."
-                : s.IsExpired ? "انتهت صلاحية الاشتراك."
+                : s.IsExpired && s.LicenseSource != "invalid" ? "انتهت صلاحية الاشتراك."
                 : s.StatusMessage;
             var message = $"ميزة «{feature}» مقفلة.\n{reason}";
             if (!string.IsNullOrWhiteSpace(s?.RenewalUrl))

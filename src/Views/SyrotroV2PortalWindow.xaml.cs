@@ -438,8 +438,8 @@ namespace GaldaTia.Views
                                                     try
                                                     {
                                                         var status = OfflineLicenseService.ApplyActivationCode(code);
-                                                        App.UpdateSubscriptionState(status);
                                                         var ok = !string.Equals(status.LicenseSource, "coupon-error", StringComparison.OrdinalIgnoreCase);
+                                                        if (ok) App.UpdateSubscriptionState(status);
                                                         var payload = JsonSerializer.Serialize(new
                                                         {
                                                             ok,

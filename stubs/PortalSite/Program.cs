@@ -1,6 +1,7 @@
 // PortalSite: بديل صغير لموقع المكتب (portal-site.example) على منفذ محلي، للتجربة على جهاز المطوّر فقط.
-// يخدم المسارات الثلاثة التي يطلبها البرنامج من الموقع، وكلها تشترط الترويسة X-API-Key = apiKey:
-//   GET  /api/desktop/ads/placement/desktop_portal_bottom_banner  → {"ad": أول إعلان في ads.json} (أو null)
+// يخدم صفحة الموقع التي تفتحها البوابة، والمسارات الثلاثة التي يطلبها البرنامج من الموقع (تشترط الترويسة X-API-Key = apiKey):
+//   GET  /  → index.html: عنصر لكل إجراء من إجراءات البوابة (WebMessageReceived) مع عرض الردود
+//   GET  /api/desktop/ads/placement/desktop_portal_bottom_banner  → {"ad": أول إعلان فعّال في ads.json لهذا الموضع} (أو null)
 //   POST /api/desktop/ads/{id}/view  و  /api/desktop/ads/{id}/click  → تُعدّ في الذاكرة وتُطبع في الطرفية
 //   POST /api/desktop/backups/upload  (multipart: backupFile + createdAtUtc) → يُحفظ الملف في مجلد uploads
 // التشغيل: dotnet run --project stubs/PortalSite  [-- --urls http://127.0.0.1:5080 --apiKey dev-key --ads ملف.json --uploads مجلد]
@@ -16,11 +17,15 @@ var counts = new ConcurrentDictionary<string, int>();
 
 bool Authorized(HttpRequest req) => req.Headers["X-API-Key"] == apiKey;
 
-app.MapGet("/api/desktop/ads/placement/desktop_portal_bottom_banner", (HttpRequest req) =>
+app.MapGet("/", () => Results.File(Path.Combine(AppContext.BaseDirectory, "index.html"), "text/html; charset=utf-8"));
+
+app.MapGet("/api/desktop/ads/placement/{placement}", (HttpRequest req, string placement) =>
 {
     if (!Authorized(req)) return Results.Unauthorized();
     using var doc = JsonDocument.Parse(File.ReadAllText(adsFile));
-    var ad = doc.RootElement.EnumerateArray().Select(a => a.Clone()).FirstOrDefault();
+    var ad = doc.RootElement.EnumerateArray().Select(a => a.Clone()).FirstOrDefault(a =>
+        a.TryGetProperty("placement", out var p) && p.GetString() == placement &&
+        a.TryGetProperty("isActive", out var active) && active.ValueKind == JsonValueKind.True);
     return Results.Json(new { ad = ad.ValueKind == JsonValueKind.Undefined ? (object)null : ad });
 });
 
