@@ -50,6 +50,7 @@ namespace GaldaTia.Models
         public System.DateTime? ResolvedAt { get; set; }
         public int? CreatedByUserId { get; set; }
         public int? AssignedByUserId { get; set; }
+        public string? BranchName { get; set; }
     }
 
     // دليل الفنيين: الفني المستدعى لتذاكر الصيانة

@@ -81,6 +81,9 @@ namespace GaldaTia.Models
         public DateTime TransactionDate { get; set; }
 
         public string? Description { get; set; }
+
+        public int? BranchId { get; set; }                   // الفرع المصدر
+        public string? BranchName { get; set; }
     }
 
     [Table("Contracts")]
@@ -111,6 +114,7 @@ namespace GaldaTia.Models
         // ── الوسيط / المكتب العقاري المنفذ للصفقة ──
         public int? ListingAgentId { get; set; }
         public int? BranchId { get; set; }                   // الفرع المصدر
+        public DateTime? CreatedAt { get; set; } = DateTime.Now;
 
         // ── تفاصيل الإيجار المرجعي ──
         [StringLength(30)]

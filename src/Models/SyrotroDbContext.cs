@@ -260,7 +260,9 @@ namespace GaldaTia.Models
                 ("Contracts", "BaseRentAmount", "REAL"),
                 ("Contracts", "TaxAmount", "REAL"),
                 ("Contracts", "CreatedAt", "TEXT"),
-                ("MaintenanceTickets", "BranchName", "TEXT")
+                ("MaintenanceTickets", "BranchName", "TEXT"),
+                ("Treasury", "BranchId", "INTEGER"),
+                ("Treasury", "BranchName", "TEXT")
             };
 
             foreach (var (tableName, columnName, colDef) in alterStatements)
@@ -293,10 +295,11 @@ namespace GaldaTia.Models
             {
                 using var cmd = conn.CreateCommand();
                 cmd.CommandText = @"
-                    CREATE VIEW IF NOT EXISTS ""Vouchers"" AS
+                    DROP VIEW IF EXISTS ""Vouchers"";
+                    CREATE VIEW ""Vouchers"" AS
                     SELECT ""Id"", ""TransactionDate"" AS ""CreatedAt"", ""Description"", NULL AS ""Notes"", ""Type"",
                            CASE WHEN ""Type"" = 'مصروف' THEN -CAST(""Amount"" AS REAL) ELSE CAST(""Amount"" AS REAL) END AS ""Amount"",
-                           NULL AS ""BranchId"", NULL AS ""BranchName""
+                           ""BranchId"", ""BranchName""
                     FROM ""Treasury"";";
                 cmd.ExecuteNonQuery();
             }

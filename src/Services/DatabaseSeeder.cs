@@ -82,13 +82,14 @@ namespace GaldaTia.Services
                 string adminHash   = Sha256("admin123");
                 string mgrHash     = Sha256("manager123");
                 string accHash     = Sha256("accountant123");
+                var branchId       = Scalar(conn, "SELECT Id FROM LookupItems WHERE CategoryId='Branch' AND Name='المكتب الرئيسي' ORDER BY Id LIMIT 1");
 
                 Exec(conn, $"UPDATE Users SET PasswordHash='{adminHash}' WHERE Name='admin'");
                 Exec(conn, $"INSERT INTO Users (Name, Mobile, Email, PasswordHash, Permissions) SELECT 'admin','','','{adminHash}','admin' WHERE NOT EXISTS (SELECT 1 FROM Users WHERE Name='admin')");
 
                 Exec(conn, $@"INSERT OR IGNORE INTO Users (Name, Mobile, Email, PasswordHash, Permissions)
                     VALUES ('مدير_فرع', '0500000002', 'br@office.example', '{mgrHash}',
-                            'clients|properties|contracts|treasury|print|view_reports|export_reports|manage_checks|branch_manager|branch:1:المكتب الرئيسي')");
+                            'clients|properties|contracts|treasury|print|view_reports|export_reports|manage_checks|branch_manager|branch:{branchId}:المكتب الرئيسي')");
 
                 Exec(conn, $@"INSERT OR IGNORE INTO Users (Name, Mobile, Email, PasswordHash, Permissions)
                     VALUES ('محاسب', '0500000003', 'acc@office.example', '{accHash}',
@@ -211,7 +212,7 @@ namespace GaldaTia.Services
             bool hasRentAmount  = ColumnExists(conn, "Contracts", "RentAmount");
             bool hasBaseRent    = ColumnExists(conn, "Contracts", "BaseRentAmount");
             bool hasTax         = ColumnExists(conn, "Contracts", "TaxAmount");
-            bool hasStatus      = ColumnExists(conn, "Contracts", "Status");
+            bool hasStatus      = ColumnExists(conn, "Contracts", "ContractStatus");
             bool hasNumInstall  = ColumnExists(conn, "Contracts", "NumberOfInstallments");
             bool hasRentPeriod  = ColumnExists(conn, "Contracts", "RentPeriod");
 
@@ -235,7 +236,7 @@ namespace GaldaTia.Services
                     if (hasRentAmount) { cols.Add("RentAmount");          vals.Add(rent.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
                     if (hasBaseRent)   { cols.Add("BaseRentAmount");      vals.Add(baseRent.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
                     if (hasTax)        { cols.Add("TaxAmount");           vals.Add(tax.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-                    if (hasStatus)     { cols.Add("Status");              vals.Add($"'{status}'"); }
+                    if (hasStatus)     { cols.Add("ContractStatus");      vals.Add($"'{status}'"); }
                     if (hasNumInstall) { cols.Add("NumberOfInstallments"); vals.Add("12"); }
                     if (hasRentPeriod) { cols.Add("RentPeriod");           vals.Add("12"); }
 

@@ -164,7 +164,8 @@ namespace GaldaTia.ViewModels
                     Currency = "ر.س",
                     Notes = FormNotes.Trim(),
                     DeductFromOwnerLedger = FormDeductOwner,
-                    CreatedAt = System.DateTime.Now
+                    CreatedAt = System.DateTime.Now,
+                    BranchName = AppSession.BranchId == 0 ? null : AppSession.BranchName
                 });
                 db.SaveChanges();
                 ResetForm();
@@ -262,10 +263,15 @@ namespace GaldaTia.ViewModels
             try
             {
                 using var db = new SyrotroDbContext();
-                db.TechnicianDirectory.Add(new TechnicianDirectory { Name = NewTechnicianName.Trim() });
+                var technician = new TechnicianDirectory { Name = NewTechnicianName.Trim() };
+                db.TechnicianDirectory.Add(technician);
                 db.SaveChanges();
                 NewTechnicianName = "";
-                LoadData();
+                // الفنيون فقط: إعادة تحميل كل البيانات تفرّغ قائمتي العقار والعميل تحت النموذج
+                Technicians.Clear();
+                foreach (var t in db.TechnicianDirectory.Where(t => t.IsActive).OrderBy(t => t.Name).ToList())
+                    Technicians.Add(t);
+                FormTechnicianId = technician.Id;
             }
             catch (System.Exception ex)
             {

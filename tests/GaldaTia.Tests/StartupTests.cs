@@ -3,6 +3,7 @@ using System.Text;
 using GaldaTia.Models;
 using GaldaTia.Services;
 using GaldaTia.ViewModels;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace GaldaTia.Tests;
@@ -40,6 +41,32 @@ public class DatabaseStartTests
 
         db.Ownerships.Add(new Ownership { PropertyId = property.Id, ClientId = owner.Id, Percentage = 1 });
         Assert.ThrowsAny<Exception>(() => db.SaveChanges());
+    }
+
+    // خطوة الترحيل عند البدء تكتب تنبيه الوكالة التي تنتهي خلال مهلة التنبيه، ومرة واحدة فقط
+    [Fact]
+    public void StartMigrationWritesPowerOfAttorneyExpiryAlertOnce()
+    {
+        using (var db = new SyrotroDbContext())
+        {
+            var client = new Client { Name = "موكّل", Mobile = "0500000008" };
+            db.Clients.Add(client);
+            db.SaveChanges();
+            db.PowersOfAttorney.AddRange(
+                new PowerOfAttorney { ClientId = client.Id, PoANumber = "P-SOON", ExpiryDate = DateTime.Today.AddDays(5).ToString("yyyy-MM-dd") },
+                new PowerOfAttorney { ClientId = client.Id, PoANumber = "P-LATER", ExpiryDate = DateTime.Today.AddDays(60).ToString("yyyy-MM-dd") });
+            db.SaveChanges();
+        }
+
+        for (int start = 0; start < 2; start++)
+        {
+            using var conn = new SqliteConnection(SyrotroDbContext.GetConnectionString());
+            conn.Open();
+            V2SchemaMigration.Apply(conn);
+        }
+
+        Assert.Equal(1, TestDatabase.Scalar("SELECT COUNT(*) FROM DashboardAlerts"));
+        Assert.Equal(1, TestDatabase.Scalar("SELECT COUNT(*) FROM DashboardAlerts WHERE AlertType = 'poa_expiry' AND Body LIKE '%P-SOON%' AND IsRead = 0"));
     }
 }
 

@@ -474,7 +474,9 @@ public class ReceiptViewModel : INotifyPropertyChanged
                     Type = ReceiptType == "سند صرف" ? "مصروف" : "إيراد",
                     Amount = Amount,
                     TransactionDate = ReceiptDate,
-                    Description = $"{ReceiptType} رقم {ReceiptNo} — {PartyName} — {Purpose}"
+                    Description = $"{ReceiptType} رقم {ReceiptNo} — {PartyName} — {Purpose}",
+                    BranchId = AppSession.BranchId == 0 ? null : AppSession.BranchId,
+                    BranchName = AppSession.BranchId == 0 ? null : AppSession.BranchName
                 });
                 db.SaveChanges();
             }

@@ -111,6 +111,7 @@ namespace GaldaTia.ViewModels
         {
             try
             {
+                var saleDate = System.DateTime.Parse(SaleDate); // قبل أي حفظ: تاريخ خاطئ لا يترك مشترياً جديداً
                 using var db = new SyrotroDbContext();
 
                 // Ensure buyer client exists
@@ -133,7 +134,7 @@ namespace GaldaTia.ViewModels
                 {
                     prop.SaleStatus      = "مباع";
                     prop.IsArchived      = true;
-                    prop.SoldDate        = System.DateTime.Parse(SaleDate);
+                    prop.SoldDate        = saleDate;
                     prop.SoldPrice       = SoldPrice;
                     prop.CommissionRate  = CommissionRate;
                     prop.BuyerClientId   = buyerClientId;
@@ -149,8 +150,8 @@ namespace GaldaTia.ViewModels
                     PropertyId       = Property.Id,
                     ClientId         = buyerClientId ?? 0,
                     ContractType     = "عقد بيع",
-                    StartDate        = System.DateTime.Parse(SaleDate),
-                    EndDate          = System.DateTime.Parse(SaleDate),
+                    StartDate        = saleDate,
+                    EndDate          = saleDate,
                     TotalAmount      = SoldPrice,
                     CommissionRate   = CommissionRate,
                     CommissionAmount = CommissionAmount,
@@ -159,7 +160,8 @@ namespace GaldaTia.ViewModels
                     ContractBuyerName     = BuyerName,
                     ContractBuyerIdentity = BuyerIdentity,
                     ContractBuyerMobile   = BuyerMobile,
-                    Notes = Notes
+                    Notes = Notes,
+                    BranchId = AppSession.BranchId == 0 ? null : AppSession.BranchId
                 };
                 db.Contracts.Add(ct);
 
@@ -170,8 +172,10 @@ namespace GaldaTia.ViewModels
                     {
                         Type              = "إيراد",
                         Amount            = CommissionAmount,
-                        TransactionDate   = System.DateTime.Parse(SaleDate),
-                        Description       = $"عمولة بيع عقار #{Property.Id} — {BuyerName}"
+                        TransactionDate   = saleDate,
+                        Description       = $"عمولة بيع عقار #{Property.Id} — {BuyerName}",
+                        BranchId          = AppSession.BranchId == 0 ? null : AppSession.BranchId,
+                        BranchName        = AppSession.BranchId == 0 ? null : AppSession.BranchName
                     });
                 }
 

@@ -194,7 +194,7 @@ namespace GaldaTia.ViewModels
 
             // Update counters
             TotalContractAlerts    = Alerts.Count(a => a.AlertType == "contract_expiry");
-            TotalCheckAlerts       = Alerts.Count(a => a.AlertType == "check_due");
+            TotalCheckAlerts       = Alerts.Count(a => a.AlertType.StartsWith("check_"));
             TotalMaintenanceAlerts = Alerts.Count(a => a.AlertType == "maintenance_open");
             UnreadCount            = Alerts.Count(a => a.IsUnread);
 
@@ -207,7 +207,7 @@ namespace GaldaTia.ViewModels
             var items = FilterType switch
             {
                 "العقود"  => Alerts.Where(a => a.AlertType == "contract_expiry"),
-                "الشيكات" => Alerts.Where(a => a.AlertType == "check_due"),
+                "الشيكات" => Alerts.Where(a => a.AlertType.StartsWith("check_")),
                 "الصيانة" => Alerts.Where(a => a.AlertType == "maintenance_open"),
                 _         => Alerts.AsEnumerable()
             };
@@ -224,7 +224,7 @@ namespace GaldaTia.ViewModels
             string dest = alert.AlertType switch
             {
                 "contract_expiry" => "Contracts",
-                "check_due"       => "PostDatedChecks",
+                "check_due" or "check_overdue" or "check_bounce" => "PostDatedChecks",
                 "maintenance_open"=> "Maintenance",
                 _                 => ""
             };
@@ -250,7 +250,7 @@ namespace GaldaTia.ViewModels
 
             UnreadCount           = Alerts.Count(a => a.IsUnread);
             TotalContractAlerts   = Alerts.Count(a => a.AlertType == "contract_expiry");
-            TotalCheckAlerts      = Alerts.Count(a => a.AlertType == "check_due");
+            TotalCheckAlerts      = Alerts.Count(a => a.AlertType.StartsWith("check_"));
             TotalMaintenanceAlerts= Alerts.Count(a => a.AlertType == "maintenance_open");
         }
 
