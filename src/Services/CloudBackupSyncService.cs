@@ -50,7 +50,8 @@ public static class CloudBackupSyncService
 
         Directory.CreateDirectory(targetFolder);
         var zipPath = Path.Combine(targetFolder, $"SyrotroBackup_{DateTime.Now:yyyyMMdd_HHmmss}.zip");
-        CreatePackage(zipPath);
+        try { CreatePackage(zipPath); }
+        catch { File.Delete(zipPath); throw; } // لا تبقى حزمة ناقصة كأنها نسخة سليمة
         return zipPath;
     }
 
@@ -70,13 +71,15 @@ public static class CloudBackupSyncService
                 return;
             }
 
+            var cloudEnabled = settings.EnableCloudBackup && !string.IsNullOrWhiteSpace(settings.CloudBackupUploadUrl);
             var intervalMinutes = settings.CloudBackupIntervalMinutes <= 0 ? 30 : settings.CloudBackupIntervalMinutes;
             var shouldPackage = DateTime.UtcNow - _lastPackageUtc >= TimeSpan.FromMinutes(intervalMinutes);
             if (shouldPackage)
             {
                 var pendingDir = GetPendingDirectory();
                 var queuedZip = Path.Combine(pendingDir, $"SyrotroBackup_{DateTime.UtcNow:yyyyMMdd_HHmmss}.zip");
-                CreatePackage(queuedZip);
+                try { CreatePackage(queuedZip); }
+                catch { File.Delete(queuedZip); throw; } // حزمة ناقصة لا تُرفع
                 _lastPackageUtc = DateTime.UtcNow;
 
                 if (!string.IsNullOrWhiteSpace(settings.AutoBackupPath))
@@ -84,9 +87,11 @@ public static class CloudBackupSyncService
                     Directory.CreateDirectory(settings.AutoBackupPath);
                     File.Copy(queuedZip, Path.Combine(settings.AutoBackupPath, Path.GetFileName(queuedZip)), overwrite: true);
                 }
+                // بلا رفع سحابي لا ينتظر الحزمة أحد: لا تتراكم في مجلد الانتظار
+                if (!cloudEnabled) File.Delete(queuedZip);
             }
 
-            if (settings.EnableCloudBackup && !string.IsNullOrWhiteSpace(settings.CloudBackupUploadUrl))
+            if (cloudEnabled)
             {
                 await UploadPendingPackagesAsync(settings.CloudBackupUploadUrl.Trim());
             }

@@ -79,9 +79,9 @@ namespace GaldaTia.Services
         {
             try
             {
-                string adminHash   = Sha256("admin123");
-                string mgrHash     = Sha256("manager123");
-                string accHash     = Sha256("accountant123");
+                string adminHash   = PasswordHasher.Hash("admin123");
+                string mgrHash     = PasswordHasher.Hash("manager123");
+                string accHash     = PasswordHasher.Hash("accountant123");
                 var branchId       = Scalar(conn, "SELECT Id FROM LookupItems WHERE CategoryId='Branch' AND Name='المكتب الرئيسي' ORDER BY Id LIMIT 1");
 
                 Exec(conn, $"UPDATE Users SET PasswordHash='{adminHash}' WHERE Name='admin'");
@@ -381,8 +381,5 @@ namespace GaldaTia.Services
 
         private static long LastInsertId(SqliteConnection conn)
             => (long)(Scalar(conn, "SELECT last_insert_rowid()") ?? 0L);
-
-        private static string Sha256(string input)
-            => Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(input)));
     }
 }

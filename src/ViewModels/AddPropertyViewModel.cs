@@ -447,7 +447,7 @@ namespace GaldaTia.ViewModels
             foreach (var file in dg.FileNames)
             {
                 var ext = Path.GetExtension(file).ToLower();
-                var safeName = $"صورة_{DateTime.Now:yyyyMMdd_HHmmss_fff}{ext}";
+                var safeName = $"صورة_{DateTime.Now:yyyyMMdd_HHmmss_fff}_{MediaImages.Count + 1}{ext}";
                 var dest = Path.Combine(dir, safeName);
                 try
                 {
@@ -488,7 +488,7 @@ namespace GaldaTia.ViewModels
             foreach (var file in dg.FileNames)
             {
                 var ext = Path.GetExtension(file).ToLower();
-                var safeName = $"فيديو_{DateTime.Now:yyyyMMdd_HHmmss_fff}{ext}";
+                var safeName = $"فيديو_{DateTime.Now:yyyyMMdd_HHmmss_fff}_{MediaVideos.Count + 1}{ext}";
                 var dest = Path.Combine(dir, safeName);
                 try { File.Copy(file, dest, true); MediaVideos.Add(new MediaFile { FileName = safeName, FilePath = dest, UploadDate = DateTime.Now, IsVideo = true }); }
                 catch (Exception ex) { System.Windows.MessageBox.Show("خطأ في الفيديو " + Path.GetFileName(file) + ":\n" + ex.Message); }

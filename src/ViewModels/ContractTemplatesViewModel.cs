@@ -150,13 +150,17 @@ namespace GaldaTia.ViewModels
             try
             {
                 using var db = new SyrotroDbContext();
-                if (SelectedTemplate.Id == 0)
+                // كل القوالب المعروضة: إعادة التحميل بعد الحفظ تمحو ما لم يُحفظ منها
+                foreach (var t in Templates)
                 {
-                    db.ContractTemplates.Add(SelectedTemplate);
-                }
-                else
-                {
-                    db.ContractTemplates.Update(SelectedTemplate);
+                    if (t.Id == 0)
+                    {
+                        db.ContractTemplates.Add(t);
+                    }
+                    else
+                    {
+                        db.ContractTemplates.Update(t);
+                    }
                 }
                 db.SaveChanges();
 

@@ -202,12 +202,13 @@ namespace GaldaTia.ViewModels
                 using var db = new SyrotroDbContext();
                 var t = db.MaintenanceTickets.FirstOrDefault(t => t.Id == ticket.Id);
                 if (t == null) return;
+                bool alreadyResolved = t.Status == "Resolved"; // خصم المالك قُيِّد عند الإغلاق الأول
 
                 t.Status = "Resolved";
                 t.ResolvedAt = System.DateTime.Now;
                 t.FinalCost = FinalCost;
 
-                if (t.DeductFromOwnerLedger && FinalCost > 0)
+                if (t.DeductFromOwnerLedger && FinalCost > 0 && !alreadyResolved)
                 {
                     db.AgencyLedger.Add(new AgencyLedgerEntry
                     {

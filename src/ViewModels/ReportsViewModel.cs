@@ -150,7 +150,7 @@ namespace GaldaTia.ViewModels
             var from   = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var to     = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var branch = AppSession.EffectiveBranchId;
-            if (SelectedBranch?.Id > 0) branch = SelectedBranch!.Id;
+            if (SelectedBranch?.Id > 0 && AppSession.CanViewAllBranches) branch = SelectedBranch!.Id;
 
             using var conn = GetConnection();
             conn.Open();
@@ -213,6 +213,8 @@ ORDER BY GrandTotal DESC";
         {
             var from = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var to   = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var branch = AppSession.EffectiveBranchId;
+            if (SelectedBranch?.Id > 0 && AppSession.CanViewAllBranches) branch = SelectedBranch!.Id;
 
             using var conn = GetConnection();
             conn.Open();
@@ -226,6 +228,7 @@ ORDER BY GrandTotal DESC";
     0.0 AS Net
 FROM Vouchers
 WHERE DATE(CreatedAt) BETWEEN @from AND @to
+{(branch > 0 ? "AND BranchId=@branch" : "")}
 GROUP BY BranchName";
 
             var dict = new Dictionary<string, (decimal rent, decimal comm)>(StringComparer.OrdinalIgnoreCase);
@@ -234,6 +237,7 @@ GROUP BY BranchName";
                 using var cmd = new SqliteCommand(sqlRent, conn);
                 cmd.Parameters.AddWithValue("@from", from);
                 cmd.Parameters.AddWithValue("@to", to);
+                if (branch > 0) cmd.Parameters.AddWithValue("@branch", branch);
                 using var r   = cmd.ExecuteReader();
                 while (r.Read())
                 {
@@ -244,7 +248,7 @@ GROUP BY BranchName";
                     );
                 }
             }
-            catch { }
+            catch (Exception ex) { Status = $"❌ {ex.Message}"; return; }
 
             // مصاريف الصيانة
             var sqlMaint = $@"SELECT
@@ -252,6 +256,7 @@ GROUP BY BranchName";
     ROUND(SUM(COALESCE(FinalCost,EstimatedCost,0)),2) AS MaintCost
 FROM MaintenanceTickets
 WHERE DATE(CreatedAt) BETWEEN @from AND @to
+{(branch > 0 ? "AND BranchName=(SELECT Name FROM LookupItems WHERE Id=@branch)" : "")}
 GROUP BY BranchName";
 
             var maintDict = new Dictionary<string, decimal>(StringComparer.OrdinalIgnoreCase);
@@ -260,6 +265,7 @@ GROUP BY BranchName";
                 using var cmd2 = new SqliteCommand(sqlMaint, conn);
                 cmd2.Parameters.AddWithValue("@from", from);
                 cmd2.Parameters.AddWithValue("@to", to);
+                if (branch > 0) cmd2.Parameters.AddWithValue("@branch", branch);
                 using var r2   = cmd2.ExecuteReader();
                 while (r2.Read())
                 {
@@ -267,7 +273,7 @@ GROUP BY BranchName";
                     maintDict[key] = r2.IsDBNull(1) ? 0 : (decimal)r2.GetDouble(1);
                 }
             }
-            catch { }
+            catch (Exception ex) { Status = $"❌ {ex.Message}"; return; }
 
             // دمج الفروع
             var allBranches = dict.Keys.Union(maintDict.Keys).Distinct().ToList();
@@ -312,7 +318,7 @@ GROUP BY BranchName";
             var from   = FromDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var to     = ToDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var branch = AppSession.EffectiveBranchId;
-            if (SelectedBranch?.Id > 0) branch = SelectedBranch!.Id;
+            if (SelectedBranch?.Id > 0 && AppSession.CanViewAllBranches) branch = SelectedBranch!.Id;
 
             using var conn = GetConnection();
             conn.Open();
@@ -380,6 +386,7 @@ ORDER BY CreatedAt ASC";
     CASE WHEN EntryType='debit'  THEN ABS(Amount) ELSE 0 END AS Credit
 FROM ClientLedger
 WHERE DATE(TransactionDate) BETWEEN @from AND @to
+{(bid > 0 ? "AND ContractId IN (SELECT Id FROM Contracts WHERE BranchId=@branch)" : "")}
 ORDER BY TransactionDate ASC";
 
             try
@@ -387,6 +394,7 @@ ORDER BY TransactionDate ASC";
                 using var cmd = new SqliteCommand(sql, conn);
                 cmd.Parameters.AddWithValue("@from", from);
                 cmd.Parameters.AddWithValue("@to", to);
+                if (bid > 0) cmd.Parameters.AddWithValue("@branch", bid);
                 using var r   = cmd.ExecuteReader();
                 decimal running = 0, td = 0, tc = 0;
                 while (r.Read())

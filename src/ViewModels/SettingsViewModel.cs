@@ -49,9 +49,8 @@ namespace GaldaTia.ViewModels
             }
             try
             {
-                // التجزئة نفسها التي يقارنها تسجيل الدخول (SHA-256 بأحرف كبيرة)
-                var hash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(
-                    System.Text.Encoding.UTF8.GetBytes(NewUserPassword)));
+                // التجزئة نفسها التي يتحقق منها تسجيل الدخول
+                var hash = PasswordHasher.Hash(NewUserPassword);
                 using var ctx = new SyrotroDbContext();
                 ctx.Users.Add(new User
                 {

@@ -472,8 +472,10 @@ namespace GaldaTia.ViewModels
 
                 try
                 {
-                    TotalCommission = db.TreasuryTransactions
-                        .Where(t => t.Description != null && t.Description.Contains(Client.Name ?? ""))
+                    // اسم العميل في خانة الطرف من الوصف ("— الاسم —" في السند، "— الاسم" آخر وصف العمولة)
+                    var name = Client.Name ?? "";
+                    TotalCommission = name.Length == 0 ? 0 : db.TreasuryTransactions
+                        .Where(t => t.Description != null && (t.Description.Contains("— " + name + " —") || t.Description.EndsWith("— " + name)))
                         .Sum(t => t.Amount);
                 }
                 catch { TotalCommission = 0; }

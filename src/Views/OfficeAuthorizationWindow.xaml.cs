@@ -291,6 +291,7 @@ namespace GaldaTia.Views
             string ext = Path.GetExtension(dlg.FileName);
             int n = Directory.GetFiles(dir, "تفويض مكتب*").Length + 1;
             string dest = Path.Combine(dir, $"تفويض مكتب{n}_{txtPropertyId.Text}{ext}");
+            while (File.Exists(dest)) dest = Path.Combine(dir, $"تفويض مكتب{++n}_{txtPropertyId.Text}{ext}");
             try
             {
                 File.Copy(dlg.FileName, dest, true);

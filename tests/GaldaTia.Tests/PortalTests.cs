@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using GaldaTia.Models;
@@ -72,9 +73,11 @@ public class PortalTests
         var bridge = new WebViewBridgeService();
         Assert.Equal(Path.Combine(_home, "GaldaTia", "SyrotroData"), bridge.GetDataRoot());
         bridge.Write("office_name", "مكتب الأمل");
+        bridge.Write("portal.theme:v2", "dark");
         Assert.Equal("مكتب الأمل", new WebViewBridgeService().Read("office_name"));
         var all = JsonSerializer.Deserialize<Dictionary<string, string>>(new BridgeHostObject(bridge).GetAllData());
         Assert.Equal("مكتب الأمل", all["office_name"]);
+        Assert.Equal("dark", all["portal.theme:v2"]);
 
         var zip = Path.Combine(_home, "backup", "portal.zip");
         Assert.Equal(zip, bridge.CreateBackup(zip));
@@ -140,6 +143,43 @@ public class PortalTests
             Assert.Equal(1L, cmd.ExecuteScalar());
         }
         Assert.Throws<InvalidOperationException>(() => CloudBackupSyncService.CreateManualBackupToFolder(""));
+
+        // ملف بيانات مقفل: لا تبقى في المجلد حزمة ناقصة
+        var failed = Path.Combine(_home, "failed");
+        using (File.Open(Path.Combine(new WebViewBridgeService().GetDataRoot(), "clients.json"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => CloudBackupSyncService.CreateManualBackupToFolder(failed));
+        Assert.Empty(Directory.GetFiles(failed));
+    }
+
+    // دورة النسخ بلا رفع سحابي: النسخة في مجلد النسخ التلقائي، ولا شيء يبقى في مجلد الانتظار (ولا حزمة ناقصة)
+    [Fact]
+    public async Task CycleWithoutCloudBackupLeavesNothingPending()
+    {
+        var autoFolder = Path.Combine(_home, "auto");
+        using (var db = new SyrotroDbContext())
+        {
+            db.Settings.Add(new Setting { AutoBackupPath = autoFolder });
+            db.SaveChanges();
+        }
+        var pending = Path.Combine(_home, "GaldaTia", "CloudSync", "pending");
+        var locked = Path.Combine(new WebViewBridgeService().GetDataRoot(), "clients.json");
+        File.WriteAllText(locked, "[]");
+        // الدورة التي يشغّلها Start كل خمس دقائق، كأنها أول دورة
+        var lastPackage = typeof(CloudBackupSyncService).GetField("_lastPackageUtc", BindingFlags.NonPublic | BindingFlags.Static)!;
+        async Task RunCycle()
+        {
+            lastPackage.SetValue(null, DateTime.MinValue);
+            await (Task)typeof(CloudBackupSyncService).GetMethod("RunCycleAsync", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null)!;
+        }
+
+        using (File.Open(locked, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            await Assert.ThrowsAnyAsync<IOException>(RunCycle);
+        Assert.Empty(Directory.GetFiles(pending));
+
+        await RunCycle();
+        lastPackage.SetValue(null, DateTime.MinValue); // ودورة Start الأولى في اختبار الرفع تحزم من جديد
+        Assert.Single(Directory.GetFiles(autoFolder, "*.zip"));
+        Assert.Empty(Directory.GetFiles(pending));
     }
 
     [Fact]

@@ -68,6 +68,27 @@ public class DatabaseStartTests
         Assert.Equal(1, TestDatabase.Scalar("SELECT COUNT(*) FROM DashboardAlerts"));
         Assert.Equal(1, TestDatabase.Scalar("SELECT COUNT(*) FROM DashboardAlerts WHERE AlertType = 'poa_expiry' AND Body LIKE '%P-SOON%' AND IsRead = 0"));
     }
+
+    // قاعدة قديمة فيها سجل عميل بلا عمود CreatedAt: الترحيل عند البدء يضيفه
+    [Fact]
+    public void StartMigrationAddsTimelineCreatedAtToATableWithRows()
+    {
+        using var conn = new SqliteConnection(SyrotroDbContext.GetConnectionString());
+        conn.Open();
+        using (var drop = new SqliteCommand("ALTER TABLE ClientTimeline DROP COLUMN CreatedAt", conn)) drop.ExecuteNonQuery();
+        using (var db = new SyrotroDbContext())
+        {
+            var client = new Client { Name = "عميل قديم", Mobile = "0500000007" };
+            db.Clients.Add(client);
+            db.SaveChanges();
+            db.ClientTimeline.Add(new ClientTimelineEntry { ClientId = client.Id, NoteText = "زيارة" });
+            db.SaveChanges();
+        }
+
+        V2SchemaMigration.Apply(conn);
+
+        Assert.Equal(1, TestDatabase.Scalar("SELECT COUNT(*) FROM pragma_table_info('ClientTimeline') WHERE name = 'CreatedAt'"));
+    }
 }
 
 public class LicenceTests

@@ -138,6 +138,8 @@ namespace GaldaTia.Services
                 ("AdCampaigns",     "IsCollapsible",                          "INTEGER NOT NULL DEFAULT 1"),
                 ("AdCampaigns",     "NewsText",                               "TEXT NOT NULL DEFAULT ''"),
                 ("ClientTimeline",  "CreatedAt",                              "TEXT NOT NULL DEFAULT (datetime('now'))"),
+                // SQLite لا تقبل الافتراضي غير الثابت في جدول فيه صفوف: يُضاف العمود عندها بافتراضي ثابت
+                ("ClientTimeline",  "CreatedAt",                              "TEXT NOT NULL DEFAULT ''"),
                 ("ClientRequests",  "OfferMode",                              "INTEGER NOT NULL DEFAULT 0"),
                 ("ClientRequests",  "DistrictsJson",                          "TEXT NOT NULL DEFAULT '[]'"),
                 ("ClientRequests",  "FurnishingStatus",                       "TEXT NOT NULL DEFAULT 'غير مفروش'"),

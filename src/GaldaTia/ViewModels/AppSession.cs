@@ -96,7 +96,7 @@ namespace GaldaTia.ViewModels
         public static string Role        { get; set; } = AppRoles.DataEntry;
         public static int    BranchId    { get; set; } = 0;
         public static string BranchName  { get; set; } = "الكل";
-        public static string Permissions { get; set; } = "admin";
+        public static string Permissions { get; set; } = "";
     }
 
     // ============================================================

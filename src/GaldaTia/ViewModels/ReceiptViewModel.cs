@@ -451,10 +451,13 @@ public class ReceiptViewModel : INotifyPropertyChanged
         return new TableCell(p);
     }
 
+    private string _savedReceiptNo = "";   // رقم آخر إيصال حُفظ: الحفظ التالي يأخذ رقماً جديداً
+
     private void SaveReceipt()
     {
         try
         {
+            if (ReceiptNo == _savedReceiptNo) GenerateReceiptNumber();
             RefreshBody();
             var dir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYROTRO_Files", "Receipts");
             System.IO.Directory.CreateDirectory(dir);
@@ -480,6 +483,7 @@ public class ReceiptViewModel : INotifyPropertyChanged
                 });
                 db.SaveChanges();
             }
+            _savedReceiptNo = ReceiptNo;
             MessageBox.Show($"✅ تم حفظ الإيصال في:\n{fileName}", "تم الحفظ",
                 MessageBoxButton.OK, MessageBoxImage.Information);
         }

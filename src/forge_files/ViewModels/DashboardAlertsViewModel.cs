@@ -90,7 +90,7 @@ namespace GaldaTia.ViewModels
                 try
                 {
                     var exp30 = ctx.Contracts
-                        .Where(c => c.EndDate >= now && c.EndDate <= in30).ToList();
+                        .Where(c => c.EndDate >= now.Date && c.EndDate <= in30).ToList();
                     foreach (var c in exp30)
                     {
                         int days = (c.EndDate - now).Days;

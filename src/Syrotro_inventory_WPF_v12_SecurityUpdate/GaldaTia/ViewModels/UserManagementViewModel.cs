@@ -131,9 +131,7 @@ namespace GaldaTia.ViewModels
 
             try
             {
-                var sha = System.Security.Cryptography.SHA256.HashData(
-                    System.Text.Encoding.UTF8.GetBytes(NewPassword));
-                var hash = Convert.ToHexString(sha);
+                var hash = GaldaTia.Services.PasswordHasher.Hash(NewPassword);
 
                 var perms = BuildPermsWithMeta(NewRole, _newBranchId, _newBranchName);
 
@@ -194,8 +192,7 @@ namespace GaldaTia.ViewModels
 
             try
             {
-                var sha  = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(dlg));
-                var hash = Convert.ToHexString(sha);
+                var hash = GaldaTia.Services.PasswordHasher.Hash(dlg);
                 using var ctx = new SyrotroDbContext();
                 var db = ctx.Users.Find(u.Id);
                 if (db != null) { db.PasswordHash = hash; ctx.SaveChanges(); }

@@ -56,11 +56,7 @@ namespace GaldaTia.ViewModels
             }
             using var dbContext = new SyrotroDbContext();
             
-            using (var sha256 = System.Security.Cryptography.SHA256.Create())
-            {
-                var hashedBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(NewUser.PasswordHash ?? ""));
-                NewUser.PasswordHash = Convert.ToHexString(hashedBytes);
-            }
+            NewUser.PasswordHash = GaldaTia.Services.PasswordHasher.Hash(NewUser.PasswordHash ?? "");
             
             dbContext.Users.Add(NewUser);
             dbContext.SaveChanges();

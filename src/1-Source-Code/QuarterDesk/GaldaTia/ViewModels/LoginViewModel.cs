@@ -61,18 +61,20 @@ namespace GaldaTia.ViewModels
                     return;
                 }
 
-                string hash = Convert.ToHexString(
-                    SHA256.HashData(Encoding.UTF8.GetBytes(Password)));
-
                 using var ctx = new SyrotroDbContext();
-                var user = ctx.Users.FirstOrDefault(u =>
-                    u.Name.ToLower() == Username.ToLower().Trim() &&
-                    u.PasswordHash == hash);
+                var user = ctx.Users.Where(u =>
+                    u.Name.ToLower() == Username.ToLower().Trim()).AsEnumerable()
+                    .FirstOrDefault(u => GaldaTia.Services.PasswordHasher.Verify(Password, u.PasswordHash));
 
                 if (user == null)
                 {
                     ErrorMessage = "❌ اسم المستخدم أو كلمة المرور غير صحيحة.";
                     return;
+                }
+                if (GaldaTia.Services.PasswordHasher.IsLegacy(user.PasswordHash))
+                {
+                    user.PasswordHash = GaldaTia.Services.PasswordHasher.Hash(Password);
+                    ctx.SaveChanges();
                 }
 
                 // Set session context
@@ -182,8 +184,7 @@ namespace GaldaTia.ViewModels
                 using var ctx = new SyrotroDbContext();
                 if (!ctx.Users.Any())
                 {
-                    var hash = Convert.ToHexString(
-                        SHA256.HashData(Encoding.UTF8.GetBytes("admin123")));
+                    var hash = GaldaTia.Services.PasswordHasher.Hash("admin123");
                     ctx.Users.Add(new User
                     {
                         Name = Perm.Admin,

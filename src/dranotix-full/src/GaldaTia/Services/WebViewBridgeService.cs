@@ -87,7 +87,7 @@ namespace GaldaTia.Services
             {
                 try
                 {
-                    var key = Path.GetFileNameWithoutExtension(file);
+                    var key = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(file));
                     var content = File.ReadAllText(file, Encoding.UTF8);
                     if (!string.IsNullOrEmpty(key)) data[key] = content;
                 }
@@ -192,8 +192,8 @@ namespace GaldaTia.Services
  
         private string KeyToPath(string key)
         {
-            // تنظيف المفتاح من الأحرف غير الصالحة لاسم الملف
-            var safe = Regex.Replace(key, @"[^\w\-]", "_");
+            // ترميز الأحرف غير الصالحة لاسم الملف (%XX) ليُستعاد المفتاح نفسه من اسم الملف
+            var safe = Regex.Replace(key, @"[^\w\-]", m => string.Concat(Encoding.UTF8.GetBytes(m.Value).Select(b => $"%{b:X2}")));
             return Path.Combine(_dataRoot, safe + ".json");
         }
 
