@@ -74,10 +74,11 @@ namespace GaldaTia.Models
                 if (!string.IsNullOrWhiteSpace(activeConfig) && File.Exists(activeConfig))
                 {
                     string json = File.ReadAllText(activeConfig);
-                    var dict = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(json);
-                    if (dict != null && dict.ContainsKey("DatabasePath") && !string.IsNullOrWhiteSpace(dict["DatabasePath"]))
+                    // بقية القيم قد لا تكون نصوصاً: يُقرأ DatabasePath وحده
+                    using var doc = System.Text.Json.JsonDocument.Parse(json);
+                    if (doc.RootElement.TryGetProperty("DatabasePath", out var path) && path.ValueKind == System.Text.Json.JsonValueKind.String && !string.IsNullOrWhiteSpace(path.GetString()))
                     {
-                        dbPath = dict["DatabasePath"];
+                        dbPath = path.GetString();
                     }
                 }
             }

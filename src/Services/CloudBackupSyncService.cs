@@ -175,14 +175,17 @@ public static class CloudBackupSyncService
         {
             // نسخة متسقة من القاعدة كلها عبر SQLite نفسها (مع ما في ملف WAL، ودون تعارض مع الاتصالات المفتوحة)
             var dbCopy = Path.Combine(Path.GetTempPath(), $"SyrotroBackup_{Guid.NewGuid():N}.sqlite");
-            using (var source = new SqliteConnection(SyrotroDbContext.GetConnectionString()))
-            using (var copy = new SqliteConnection($"Data Source={dbCopy};Pooling=False"))
+            try
             {
-                source.Open();
-                source.BackupDatabase(copy);
+                using (var source = new SqliteConnection(SyrotroDbContext.GetConnectionString()))
+                using (var copy = new SqliteConnection($"Data Source={dbCopy};Pooling=False"))
+                {
+                    source.Open();
+                    source.BackupDatabase(copy);
+                }
+                archive.CreateEntryFromFile(dbCopy, "database/" + Path.GetFileName(dbPath), CompressionLevel.Optimal);
             }
-            archive.CreateEntryFromFile(dbCopy, "database/" + Path.GetFileName(dbPath), CompressionLevel.Optimal);
-            File.Delete(dbCopy);
+            finally { File.Delete(dbCopy); }
         }
 
         if (Directory.Exists(dataRoot))

@@ -56,7 +56,7 @@ namespace GaldaTia.Services
             }
             catch (Exception ex)
             {
-                File.WriteAllText("seeder_error.log", ex.ToString(), System.Text.Encoding.UTF8);
+                try { File.WriteAllText("seeder_error.log", ex.ToString(), System.Text.Encoding.UTF8); } catch { }
             }
         }
 

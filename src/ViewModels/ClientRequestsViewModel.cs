@@ -146,7 +146,7 @@ namespace GaldaTia.ViewModels
             decimal min = req.MinBudget;
             decimal max = req.MaxBudget;
 
-            if (max <= 0)
+            if (max <= 0 && price >= min)
             {
                 return new ClientRequestMatchRow(p, ClientRequestMatchCategory.WithinBudget, "لا يوجد حد أقصى محدد")
                 {

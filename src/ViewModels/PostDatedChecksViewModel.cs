@@ -90,7 +90,7 @@ namespace GaldaTia.ViewModels
                 UpdateSummary();
                 ApplyFilter();
             }
-            catch (Exception ex) { System.Diagnostics.Debug.WriteLine("[Checks] LoadData error: " + ex.Message); }
+            catch (Exception ex) { MessageBox.Show("خطأ: " + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
 
         private void AddCheck()

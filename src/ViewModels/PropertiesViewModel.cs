@@ -117,7 +117,11 @@ namespace GaldaTia.ViewModels
 				_allProperties = ctx.Properties.Where(p => !p.IsArchived).ToList();
 				ApplyFilters();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show("خطأ: " + ex.Message, "خطأ",
+					MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void ApplyFilters()
@@ -197,7 +201,11 @@ namespace GaldaTia.ViewModels
 				}
 				LoadProperties();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show("خطأ: " + ex.Message, "خطأ",
+					MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		/// <summary>

@@ -482,7 +482,10 @@ namespace GaldaTia.ViewModels
 
                 try { LoadClientRequests(db); } catch { }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("تعذّر تحميل بيانات العميل:\n" + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void SaveMember(object? param)

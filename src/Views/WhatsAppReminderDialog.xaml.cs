@@ -34,6 +34,7 @@ namespace GaldaTia.Views
             try
             {
                 Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
+                Message = text;
                 DialogResult = true;
                 Close();
             }

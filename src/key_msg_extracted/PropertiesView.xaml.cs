@@ -73,7 +73,7 @@ namespace GaldaTia.Views
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show("تعذّر تحميل الملاك:\n" + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error); }
             return ownerships;
         }
 

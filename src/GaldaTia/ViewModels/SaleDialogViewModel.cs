@@ -86,7 +86,7 @@ namespace GaldaTia.ViewModels
                 using var db = new SyrotroDbContext();
                 foreach (var c in db.Clients.OrderBy(c => c.Name)) Clients.Add(c);
             }
-            catch { }
+            catch (Exception ex) { System.Windows.MessageBox.Show("تعذّر تحميل العملاء:\n" + ex.Message, "خطأ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); }
         }
 
         private void UpdateBuyerFromClient()
@@ -113,6 +113,7 @@ namespace GaldaTia.ViewModels
             {
                 var saleDate = System.DateTime.Parse(SaleDate); // قبل أي حفظ: تاريخ خاطئ لا يترك مشترياً جديداً
                 using var db = new SyrotroDbContext();
+                using var tx = db.Database.BeginTransaction(); // المشتري الجديد يُحفظ مع البيع أو لا يُحفظ
 
                 // Ensure buyer client exists
                 int? buyerClientId = null;
@@ -180,6 +181,7 @@ namespace GaldaTia.ViewModels
                 }
 
                 db.SaveChanges();
+                tx.Commit();
                 GeneratedContract = ct;
                 Confirmed = true;
 

@@ -90,7 +90,7 @@ namespace GaldaTia.ViewModels
                 foreach (var b in list)
                     Branches.Add(new BranchItem { Id = b.Id, Name = b.Name });
             }
-            catch { }
+            catch (Exception ex) { Status = $"خطأ في تحميل الفروع: {ex.Message}"; }
         }
 
         // ── تحميل المستخدمين ──

@@ -124,7 +124,7 @@ namespace GaldaTia.ViewModels
                 if (ex.InnerException?.InnerException != null)
                     details += "\n\nالسبب الثالث:\n" + ex.InnerException.InnerException.Message;
 
-                System.IO.File.WriteAllText("login_error.log", ex.ToString(), System.Text.Encoding.UTF8);
+                try { System.IO.File.WriteAllText("login_error.log", ex.ToString(), System.Text.Encoding.UTF8); } catch { }
                 ErrorMessage = "❌ خطأ غير متوقع: " + ex.Message;
                 System.Windows.MessageBox.Show(details, "تفاصيل الخطأ", 
                     MessageBoxButton.OK, MessageBoxImage.Error);
