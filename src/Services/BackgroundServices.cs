@@ -13,15 +13,17 @@ namespace GaldaTia.Services;
 public static class BackgroundServices
 {
     private static bool _isRunning;
+    private static int _generation; // حلقة بدأت قبل إيقاف وتشغيل جديدين تنتهي
 
     /// <summary>Reminder and alert daemon — runs once every 24h.</summary>
     public static void StartWhatsAppService()
     {
         if (_isRunning) return;
         _isRunning = true;
+        var generation = ++_generation;
         System.Threading.Tasks.Task.Run(async () =>
         {
-            while (_isRunning)
+            while (_isRunning && generation == _generation)
             {
                 try
                 {

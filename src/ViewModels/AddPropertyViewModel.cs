@@ -253,7 +253,7 @@ namespace GaldaTia.ViewModels
                 foreach (var u in allItems.Where(x => x.CategoryId == "AreaUnit")) AreaUnits.Add(u);
                 if (string.IsNullOrWhiteSpace(SelectedAreaUnit) || !AreaUnits.Any(u => u.Name == SelectedAreaUnit)) SelectedAreaUnit = "م2";
             }
-            catch { }
+            catch (Exception ex) { System.Windows.MessageBox.Show("تعذّر تحميل القوائم:\n" + ex.Message, "خطأ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); }
         }
 
         private void UpdateSubTypes()
@@ -274,10 +274,12 @@ namespace GaldaTia.ViewModels
 
         private void Ownerships_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewItems != null) foreach (System.ComponentModel.INotifyPropertyChanged i in e.NewItems) i.PropertyChanged += (s, _) => CalculateTotalPercentage();
-            if (e.OldItems != null) foreach (System.ComponentModel.INotifyPropertyChanged i in e.OldItems) i.PropertyChanged -= (s, _) => CalculateTotalPercentage();
+            if (e.NewItems != null) foreach (System.ComponentModel.INotifyPropertyChanged i in e.NewItems) i.PropertyChanged += Ownership_PropertyChanged;
+            if (e.OldItems != null) foreach (System.ComponentModel.INotifyPropertyChanged i in e.OldItems) i.PropertyChanged -= Ownership_PropertyChanged;
             CalculateTotalPercentage();
         }
+
+        private void Ownership_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) => CalculateTotalPercentage();
 
         private void CalculateTotalPercentage() => TotalPercentage = Ownerships.Sum(o => o.Percentage);
 
@@ -348,7 +350,7 @@ namespace GaldaTia.ViewModels
                 foreach (var a in CurrentProperty.Attachments) a.FilePath = a.FilePath.Replace(tempDir, newDir);
                 CurrentProperty.KmzFilePath = CurrentProperty.KmzFilePath?.Replace(tempDir, newDir);
             }
-            catch { }
+            catch (Exception ex) { System.Windows.MessageBox.Show("تعذّر نقل ملفات العقار من المجلد المؤقت:\n" + tempDir + "\n" + ex.Message, "تنبيه", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning); }
         }
 
         private void GenerateInstallments(object _)
@@ -442,7 +444,7 @@ namespace GaldaTia.ViewModels
         {
             var dg = new OpenFileDialog { Title = "اختر صور العقار", Filter = "صور|*.jpg;*.jpeg;*.png;*.webp;*.bmp", Multiselect = true };
             if (!dg.ShowDialog().GetValueOrDefault()) return;
-            var dir = GetPropertyDir();
+            var dir = Path.Combine(GetPropertyBaseDir(), "صور");
             var logoPath = GetLogoPath();
             foreach (var file in dg.FileNames)
             {
@@ -463,7 +465,7 @@ namespace GaldaTia.ViewModels
                         int lx = (src.Width - lw) / 2;
                         int ly = (src.Height - lh) / 2;
                         var cm = new System.Drawing.Imaging.ColorMatrix { Matrix33 = 0.5f };
-                        var ia = new System.Drawing.Imaging.ImageAttributes();
+                        using var ia = new System.Drawing.Imaging.ImageAttributes();
                         ia.SetColorMatrix(cm);
                         g.DrawImage(logo, new System.Drawing.Rectangle(lx, ly, lw, lh),
                             0, 0, logo.Width, logo.Height, System.Drawing.GraphicsUnit.Pixel, ia);
@@ -484,7 +486,7 @@ namespace GaldaTia.ViewModels
         {
             var dg = new OpenFileDialog { Title = "اختر فيديو العقار", Filter = "فيديو|*.mp4;*.avi;*.mov;*.mkv;*.wmv", Multiselect = true };
             if (!dg.ShowDialog().GetValueOrDefault()) return;
-            var dir = GetPropertyDir();
+            var dir = Path.Combine(GetPropertyBaseDir(), "فيديو");
             foreach (var file in dg.FileNames)
             {
                 var ext = Path.GetExtension(file).ToLower();

@@ -297,7 +297,8 @@ namespace GaldaTia.ViewModels
             }
             catch (System.Exception ex)
             {
-                Debug.WriteLine("[Maintenance] UpdateStatus error: " + ex.Message);
+                MessageBox.Show("خطأ: " + ex.Message, "خطأ",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -363,6 +363,7 @@ ORDER BY CreatedAt ASC";
             catch
             {
                 // لو جدول Vouchers غير موجود جرّب ClientLedger
+                Rows.Clear();
                 RunLedgerFallback(conn, from, to, branch);
                 return;
             }

@@ -526,6 +526,7 @@ namespace GaldaTia.ViewModels
             {
                 using var db = new SyrotroDbContext();
                 var count = db.ClientGroupMembers.Count(m => m.ClientId == Client.Id);
+                while (db.ClientGroupMembers.Any(m => m.ClientId == Client.Id && m.MemberCode == $"M{count + 1:00}")) count++;
                 var code = NewMember.IsAgent ? "AGT" : $"M{count + 1:00}";
                 var newEntry = new ClientGroupMember
                 {

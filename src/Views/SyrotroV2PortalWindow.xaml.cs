@@ -41,6 +41,7 @@ namespace GaldaTia.Views
                 Interval = TimeSpan.FromMinutes(15)
             };
             _adRefreshTimer.Tick += async (_, __) => await RefreshDesktopAdAsync();
+            Closed += (_, __) => _adRefreshTimer.Stop();
 
             this.KeyDown += (a, e) =>
             {
@@ -271,15 +272,16 @@ namespace GaldaTia.Views
 
         private async void AdBannerButton_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrWhiteSpace(_currentDesktopAd?.TargetUrl))
+            var ad = _currentDesktopAd; // قد يفرّغه مؤقت التحديث أثناء الانتظار
+            if (string.IsNullOrWhiteSpace(ad?.TargetUrl))
                 return;
 
-            if (_currentDesktopAd.Id > 0)
+            if (ad.Id > 0)
             {
-                try { await DesktopAdService.RecordAdClickAsync(_currentDesktopAd.Id); }
+                try { await DesktopAdService.RecordAdClickAsync(ad.Id); }
                 catch { }
             }
-            DesktopAdService.OpenTargetUrl(_currentDesktopAd.TargetUrl);
+            DesktopAdService.OpenTargetUrl(ad.TargetUrl);
         }
 
         private void NavigateLocalWebUi()

@@ -81,7 +81,9 @@ public static class LedgerService
             var ownerSplits = new List<(int clientId, decimal share)>();
             foreach (var own in ownerships)
             {
-                decimal share = totalPct > 0 ? Math.Round(netAmount * (own.Percentage / totalPct), 2) : 0;
+                // آخر مالك يأخذ الباقي: مجموع الحصص المقرّبة = الصافي
+                decimal share = own == ownerships[^1] ? netAmount - ownerSplits.Sum(s => s.share)
+                    : totalPct > 0 ? Math.Round(netAmount * (own.Percentage / totalPct), 2) : 0;
                 WriteClientLedger(context, own.ClientId, propertyId, contractId,
                     share, currency, "credit",
                     $"حصة إيجار ({own.Percentage:0.##}%) — عقد #{contractId}، قسط #{installmentId}",

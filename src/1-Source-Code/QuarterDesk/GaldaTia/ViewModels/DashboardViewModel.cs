@@ -102,7 +102,7 @@ namespace GaldaTia.ViewModels
                 // Occupancy Calculation
                 if (TotalProperties > 0)
                 {
-                    var rentedPropertyIds = ctx.Contracts.Where(c => c.EndDate >= DateTime.Now).Select(c => c.PropertyId).Distinct().Count();
+                    var rentedPropertyIds = ctx.Contracts.Where(c => c.EndDate >= DateTime.Now && ctx.Properties.Any(p => p.Id == c.PropertyId && !p.IsArchived)).Select(c => c.PropertyId).Distinct().Count();
                     double occupancyRatio = (double)rentedPropertyIds / TotalProperties * 100;
                     RentedPercentage = $"مؤجر: {Math.Round(occupancyRatio, 1)}%";
                     VacantPercentage = $"شاغر: {Math.Round(100 - occupancyRatio, 1)}%";
@@ -170,7 +170,7 @@ namespace GaldaTia.ViewModels
             }
             catch (Exception ex)
             {
-                Debug.WriteLine($"Dashboard load error: {ex.Message}");
+                MessageBox.Show("تعذّر تحميل بيانات لوحة التحكم:\n" + ex.Message, "خطأ", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
