@@ -619,13 +619,6 @@ namespace GaldaTia.ViewModels
             return propDir;
         }
 
-        private string GetPropertyDir()
-        {
-            var propDir = GetPropertyBaseDir();
-            var fileDir = Path.Combine(propDir, "ملفات");
-            return fileDir;
-        }
-
         private string GetLogoPath()
         {
             try
