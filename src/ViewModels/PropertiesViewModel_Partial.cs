@@ -1,6 +1,0 @@
-using System.Windows;
-using GaldaTia.Models;
-
-namespace GaldaTia.ViewModels
-{
-}
