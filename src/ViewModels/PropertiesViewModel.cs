@@ -47,13 +47,13 @@ namespace GaldaTia.ViewModels
 			}
 		}
 
-		// ✅ للتوافق مع View القديم
+		// للتوافق مع View القديم
 		public ObservableCollection<Property> PropertiesList
 		{
 			get => Properties;
 		}
 
-		// ✅ للتوافق مع View القديم
+		// للتوافق مع View القديم
 		public string SelectedFilterType
 		{
 			get => _selectedTypeFilter;
