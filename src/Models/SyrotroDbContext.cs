@@ -863,10 +863,10 @@ VALUES (@name, @type, @body, {(isDefault ? 1 : 0)}, datetime('now'))";
                 typeParam.ParameterName = "@type";
                 typeParam.Value = type;
                 insertCmd.Parameters.Add(typeParam);
-                var p = insertCmd.CreateParameter();
-                p.ParameterName = "@body";
-                p.Value = body;
-                insertCmd.Parameters.Add(p);
+                var bodyParam = insertCmd.CreateParameter();
+                bodyParam.ParameterName = "@body";
+                bodyParam.Value = body;
+                insertCmd.Parameters.Add(bodyParam);
                 insertCmd.ExecuteNonQuery();
             }
         }

@@ -180,9 +180,9 @@ public static class AppIntegrityService
 
             using var conn = new SqliteConnection($"Data Source={dbPath}");
             conn.Open();
-            using var ptyCmd = conn.CreateCommand();
-            ptyCmd.CommandText = "SELECT EnableIntegrityChecks FROM Settings ORDER BY Id LIMIT 1";
-            var val = ptyCmd.ExecuteScalar();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = "SELECT EnableIntegrityChecks FROM Settings ORDER BY Id LIMIT 1";
+            var val = cmd.ExecuteScalar();
             if (val == null || val == System.DBNull.Value) return true;
             if (val is long lv) return lv != 0;
             if (val is int iv) return iv != 0;

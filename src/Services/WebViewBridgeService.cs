@@ -164,13 +164,13 @@ namespace GaldaTia.Services
             {
                 if (!File.Exists(zipPath)) return "ERROR:الملف غير موجود";
                 
-                var tempExtract = _dataRoot + "_restore_temp_" + DateTime.Now.Ticks;
-                if (Directory.Exists(_dataRoot)) Directory.Move(_dataRoot, tempExtract);
+                var previousDataRoot = _dataRoot + "_restore_temp_" + DateTime.Now.Ticks;
+                if (Directory.Exists(_dataRoot)) Directory.Move(_dataRoot, previousDataRoot);
                 
                 try
                 {
                     ZipFile.ExtractToDirectory(zipPath, _dataRoot, true);
-                    try { Directory.Delete(tempExtract, true); } catch {}
+                    try { Directory.Delete(previousDataRoot, true); } catch {}
                     return "OK";
                 }
                 catch 
@@ -178,7 +178,7 @@ namespace GaldaTia.Services
                     // Rollback
                     try {
                         if (Directory.Exists(_dataRoot)) Directory.Delete(_dataRoot, true);
-                        Directory.Move(tempExtract, _dataRoot);
+                        Directory.Move(previousDataRoot, _dataRoot);
                     } catch {}
                     throw;
                 }

@@ -376,7 +376,7 @@ namespace GaldaTia.ViewModels
         {
             var name = NewPartnerName?.Trim() ?? "";
             var mobile = NewPartnerMobile?.Trim() ?? "";
-            var sm = NewPartnerIdentity?.Trim() ?? "";
+            var identity = NewPartnerIdentity?.Trim() ?? "";
             if (string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(mobile)) { System.Windows.MessageBox.Show("يرجى إدخال الاسم ورقم الجوال على الأقل.", "حقول مطلوبة", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning); return; }
             if (Ownerships.Any(o => o.ClientMobile == mobile || o.ClientName == name)) { System.Windows.MessageBox.Show("الشريك (" + name + ") مضاف مسبقاً في القائمة.", "تنبيه", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning); return; }
             try
@@ -388,17 +388,17 @@ namespace GaldaTia.ViewModels
                     if (existing != null)
                     {
                         clientId = existing.Id;
-                        var row = new OwnershipRow { ClientId = existing.Id, ClientName = existing.Name ?? name, ClientMobile = existing.Mobile ?? mobile, ClientIdentityNumber = existing.IdentityNumber ?? sm, ClientIdentityPath = existing.IdentityDocumentPath ?? "", Percentage = NewPartnerPercentage };
+                        var row = new OwnershipRow { ClientId = existing.Id, ClientName = existing.Name ?? name, ClientMobile = existing.Mobile ?? mobile, ClientIdentityNumber = existing.IdentityNumber ?? identity, ClientIdentityPath = existing.IdentityDocumentPath ?? "", Percentage = NewPartnerPercentage };
                         Ownerships.Add(row);
                         System.Windows.MessageBox.Show("✅ الشريك '" + name + "' موجود مسبقاً برقم العميل (" + existing.Id + ")\nتم إضافته للشركاء.", "تم", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     }
                     else
                     {
-                        var nc = new Client { Name = name, Mobile = mobile, IdentityNumber = sm, Address = "", IdentityDocumentPath = "" };
+                        var nc = new Client { Name = name, Mobile = mobile, IdentityNumber = identity, Address = "", IdentityDocumentPath = "" };
                         db.Clients.Add(nc);
                         db.SaveChanges();
                         clientId = nc.Id;
-                        Ownerships.Add(new OwnershipRow { ClientId = clientId, ClientName = name, ClientMobile = mobile, ClientIdentityNumber = sm, Percentage = NewPartnerPercentage });
+                        Ownerships.Add(new OwnershipRow { ClientId = clientId, ClientName = name, ClientMobile = mobile, ClientIdentityNumber = identity, Percentage = NewPartnerPercentage });
                         System.Windows.MessageBox.Show("✅ تم تسجيل '" + name + "' كعميل جديد برقم (" + clientId + ")\nوإضافته كشريك في العقار.", "تم الحفظ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     }
                 }
@@ -510,8 +510,8 @@ namespace GaldaTia.ViewModels
             if (!dlg.ShowDialog().GetValueOrDefault()) return;
             var origFile = dlg.FileName;
             var ext = Path.GetExtension(origFile);
-            var files = Path.Combine(GetPropertyBaseDir(), "ملفات");
-            Directory.CreateDirectory(files);
+            var filesDir = Path.Combine(GetPropertyBaseDir(), "ملفات");
+            Directory.CreateDirectory(filesDir);
 
             string propId;
             if (CurrentProperty.Id > 0) { propId = CurrentProperty.Id.ToString(); }
@@ -527,10 +527,10 @@ namespace GaldaTia.ViewModels
                 catch { propId = ""; }
             }
 
-            var docName = ShowFileNameDialog?.Invoke(propId, ext, files);
+            var docName = ShowFileNameDialog?.Invoke(propId, ext, filesDir);
             if (string.IsNullOrWhiteSpace(docName)) return;
             var finalName = docName + ext;
-            var dest = Path.Combine(files, finalName);
+            var dest = Path.Combine(filesDir, finalName);
 
             if (File.Exists(dest))
             {
@@ -541,7 +541,7 @@ namespace GaldaTia.ViewModels
             {
                 File.Copy(origFile, dest, true);
                 Attachments.Add(new PropertyAttachment { FileName = finalName, FilePath = dest, UploadDate = DateTime.Now, Description = docName });
-                System.Windows.MessageBox.Show("✅ تم حفظ: " + finalName + "\nفي: " + files, "تم", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                System.Windows.MessageBox.Show("✅ تم حفظ: " + finalName + "\nفي: " + filesDir, "تم", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
             catch (Exception ex) { System.Windows.MessageBox.Show("خطأ في الملف:\n" + ex.Message, "خطأ", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); }
         }

@@ -445,8 +445,8 @@ namespace GaldaTia.ViewModels
                 using var db = new SyrotroDbContext();
                 var id = Client.Id;
 
-                var sold = db.Properties.Where(p => p.OwnerClientId == id).ToList();
-                foreach (var p in sold)
+                var owned = db.Properties.Where(p => p.OwnerClientId == id).ToList();
+                foreach (var p in owned)
                     Properties.Add(new PropertyClientLink { Property = p, Role = "مالك / بائع", SaleStatus = p.SaleStatus ?? "متاح" });
 
                 var bought = db.Properties.Where(p => p.BuyerClientId == id).ToList();

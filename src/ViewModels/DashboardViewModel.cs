@@ -102,8 +102,8 @@ namespace GaldaTia.ViewModels
                 // Occupancy Calculation
                 if (TotalProperties > 0)
                 {
-                    var rentedPropertyIds = ctx.Contracts.Where(c => c.EndDate >= DateTime.Now && ctx.Properties.Any(p => p.Id == c.PropertyId && !p.IsArchived)).Select(c => c.PropertyId).Distinct().Count();
-                    double occupancyRatio = (double)rentedPropertyIds / TotalProperties * 100;
+                    var rentedPropertyCount = ctx.Contracts.Where(c => c.EndDate >= DateTime.Now && ctx.Properties.Any(p => p.Id == c.PropertyId && !p.IsArchived)).Select(c => c.PropertyId).Distinct().Count();
+                    double occupancyRatio = (double)rentedPropertyCount / TotalProperties * 100;
                     RentedPercentage = $"مؤجر: {Math.Round(occupancyRatio, 1)}%";
                     VacantPercentage = $"شاغر: {Math.Round(100 - occupancyRatio, 1)}%";
                 }

@@ -112,13 +112,13 @@ namespace GaldaTia.ViewModels
                 foreach (var inst in rawInstallments)
                 {
                     cDict.TryGetValue(inst.ContractId, out var contract);
-                    string tenantName = contract?.LandlordName ?? "غير معروف";
+                    string landlordName = contract?.LandlordName ?? "غير معروف";
                     var iconBrush = inst.DueDate < DateTime.Today ? brushRed : brushOrange;
                     string title = inst.DueDate < DateTime.Today ? "قسط متأخر!" : "قسط مستحق قريباً";
                     
                     Notifications.Add(new NotificationItem {
                         Title = title,
-                        Description = $"تأجير {tenantName} - مبلغ: {inst.Amount} ر.س",
+                        Description = $"تأجير {landlordName} - مبلغ: {inst.Amount} ر.س",
                         DateString = inst.DueDate.ToString("yyyy/MM/dd"),
                         Icon = "💰",
                         IconColor = iconBrush
@@ -139,13 +139,13 @@ namespace GaldaTia.ViewModels
                 foreach (var sched in rawSchedules)
                 {
                     hcDict.TryGetValue(sched.ContractId, out var contract);
-                    string tenantName = contract?.LandlordName ?? "غير معروف";
+                    string landlordName = contract?.LandlordName ?? "غير معروف";
                     var iconBrush = sched.HandoverDate < DateTime.Today ? brushRed : blueBrush;
                     string title = sched.HandoverDate < DateTime.Today ? "موعد تسليم متأخر!" : "موعد تسليم قريباً";
                     
                     Notifications.Add(new NotificationItem {
                         Title = title,
-                        Description = sched.Description + " - " + tenantName,
+                        Description = sched.Description + " - " + landlordName,
                         DateString = sched.HandoverDate.ToString("yyyy/MM/dd"),
                         Icon = "🔑",
                         IconColor = iconBrush

@@ -10,7 +10,7 @@ namespace GaldaTia.ViewModels
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
-        private event EventHandler _raised;
+        private event EventHandler _canExecuteChanged;
 
         public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null)
         {
@@ -20,14 +20,14 @@ namespace GaldaTia.ViewModels
 
         public event EventHandler CanExecuteChanged
         {
-            add { CommandManager.RequerySuggested += value; _raised += value; }
-            remove { CommandManager.RequerySuggested -= value; _raised -= value; }
+            add { CommandManager.RequerySuggested += value; _canExecuteChanged += value; }
+            remove { CommandManager.RequerySuggested -= value; _canExecuteChanged -= value; }
         }
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
         public void Execute(object parameter) => _execute(parameter);
 
-        public void RaiseCanExecuteChanged() => _raised?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -171,8 +171,8 @@ namespace GaldaTia.ViewModels
             try
             {
                 using var ctx = new SyrotroDbContext();
-                var db = ctx.Users.Find(u.Id);
-                if (db != null) { ctx.Users.Remove(db); ctx.SaveChanges(); }
+                var user = ctx.Users.Find(u.Id);
+                if (user != null) { ctx.Users.Remove(user); ctx.SaveChanges(); }
                 Status = $"✅ تم حذف [{u.Name}].";
                 LoadUsers();
             }
@@ -185,17 +185,17 @@ namespace GaldaTia.ViewModels
             var u = param as UserRow;
             if (u == null) return;
 
-            var dlg = Microsoft.VisualBasic.Interaction.InputBox(
+            var newPassword = Microsoft.VisualBasic.Interaction.InputBox(
                 $"كلمة المرور الجديدة للمستخدم [{u.Name}]:",
                 "إعادة تعيين كلمة المرور", "");
-            if (string.IsNullOrWhiteSpace(dlg)) return;
+            if (string.IsNullOrWhiteSpace(newPassword)) return;
 
             try
             {
-                var hash = GaldaTia.Services.PasswordHasher.Hash(dlg);
+                var hash = GaldaTia.Services.PasswordHasher.Hash(newPassword);
                 using var ctx = new SyrotroDbContext();
-                var db = ctx.Users.Find(u.Id);
-                if (db != null) { db.PasswordHash = hash; ctx.SaveChanges(); }
+                var user = ctx.Users.Find(u.Id);
+                if (user != null) { user.PasswordHash = hash; ctx.SaveChanges(); }
                 Status = $"✅ تم تغيير كلمة مرور [{u.Name}].";
             }
             catch (Exception ex) { Status = $"❌ {ex.Message}"; }
@@ -210,8 +210,8 @@ namespace GaldaTia.ViewModels
             {
                 var perms = BuildPermsWithMeta(u.Role, u.BranchId, u.BranchName);
                 using var ctx = new SyrotroDbContext();
-                var db = ctx.Users.Find(u.Id);
-                if (db != null) { db.Permissions = perms; ctx.SaveChanges(); }
+                var user = ctx.Users.Find(u.Id);
+                if (user != null) { user.Permissions = perms; ctx.SaveChanges(); }
                 Status = $"✅ تم تحديث دور [{u.Name}] إلى: {AppRoles.Label(u.Role)}.";
                 LoadUsers();
             }
@@ -251,8 +251,8 @@ namespace GaldaTia.ViewModels
             try
             {
                 using var ctx = new SyrotroDbContext();
-                var db = ctx.LookupItems.Find(b.Id);
-                if (db != null) { ctx.LookupItems.Remove(db); ctx.SaveChanges(); }
+                var branch = ctx.LookupItems.Find(b.Id);
+                if (branch != null) { ctx.LookupItems.Remove(branch); ctx.SaveChanges(); }
                 Status = $"✅ تم حذف الفرع [{b.Name}].";
                 LoadBranches();
             }
