@@ -83,9 +83,9 @@ namespace GaldaTia.Views
             var baseDir = AppDomain.CurrentDomain.BaseDirectory;
             var oldFolder = Path.Combine(baseDir, "WebView2UserData");
 
-            // Trigger: قراءة المسار المحفوظ
-            // Logic: إذا وُجدت جلسة قديمة في مجلد البرنامج، ننقلها تلقائياً
-            // Output: مسار project folder أو الافتراضي
+            // قراءة المسار المحفوظ
+            // إذا وُجدت جلسة قديمة في مجلد البرنامج، ننقلها تلقائياً
+            // مسار project folder أو الافتراضي
             string targetRoot;
             try
             {
