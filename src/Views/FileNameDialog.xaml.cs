@@ -31,8 +31,8 @@ namespace GaldaTia.Views
             };
 
             // عند توفر رقم ملك فعلي (ليس فارغاً ولا "جديد") نعبّئه ونخفي لوحة إدخاله.
-            bool isNewProp = !string.IsNullOrWhiteSpace(propertyLabel) && propertyLabel != "جديد";
-            if (isNewProp)
+            bool hasPropertyNumber = !string.IsNullOrWhiteSpace(propertyLabel) && propertyLabel != "جديد";
+            if (hasPropertyNumber)
             {
                 PropertyNumberBox.Text         = propertyLabel;
                 PropertyNumberPanel.Visibility = Visibility.Collapsed;

@@ -234,8 +234,8 @@ namespace GaldaTia.Views
 
         private void BuildWordDocument(string path)
         {
-            string cn = _property.CommissionerName?.Trim()     is { Length: > 0 } v1 ? v1 : "..........................";
-            string ci = _property.CommissionerIdentity?.Trim() is { Length: > 0 } v2 ? v2 : "..........................";
+            string commissionerName     = _property.CommissionerName?.Trim()     is { Length: > 0 } cn ? cn : "..........................";
+            string commissionerIdentity = _property.CommissionerIdentity?.Trim() is { Length: > 0 } ci ? ci : "..........................";
             string offerType = string.IsNullOrWhiteSpace(_property.OfferType) ? ".........................." : _property.OfferType!;
             string desc      = string.IsNullOrWhiteSpace(txtDescription.Text)  ? ".........................." : txtDescription.Text.Trim();
             string location  = string.Join(" - ", new[] { _property.City, _property.District }.Where(x => !string.IsNullOrWhiteSpace(x)));
@@ -252,7 +252,7 @@ namespace GaldaTia.Views
             body.Append(WordParagraph("────────────────────────────────────────", fs: 24, center: true));
             body.Append(WordParagraph($"نُفوِّض مكتب ({_officeName}) تمثيلنا والتسويق للعقار رقم ({propId})، " +
                 $"الواقع في: {location}، نوعه: {txtPropertyType.Text}، ووصفه: {desc}.\n\n" +
-                $"العمل المطلوب: [{offerType}]، بواسطة السيد/ة ({cn})، هوية رقم ({ci})، " +
+                $"العمل المطلوب: [{offerType}]، بواسطة السيد/ة ({commissionerName})، هوية رقم ({commissionerIdentity})، " +
                 $"مع صلاحية استقبال العروض وإتمام الإجراءات اللازمة."));
             body.Append(WordParagraph(""));
             body.Append(WordParagraph("توقيعات الملاك:", bold: true));
@@ -262,7 +262,7 @@ namespace GaldaTia.Views
                 : new[] { new[] { _property.OwnerName ?? "", "", " ......................... " } };
             body.Append(WordTable(new[] { "الاسم", "رقم الهوية", "التوقيع" }, owners));
             body.Append(WordParagraph(""));
-            body.Append(WordParagraph($"المفوض: {cn}   هوية: {ci}   توقيعه: ........................"));
+            body.Append(WordParagraph($"المفوض: {commissionerName}   هوية: {commissionerIdentity}   توقيعه: ........................"));
             body.Append(WordParagraph(""));
 
             if (_witnesses.Any())

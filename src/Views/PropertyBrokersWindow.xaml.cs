@@ -64,7 +64,7 @@ public partial class PropertyBrokersWindow : Window, INotifyPropertyChanged
 
     private void DeleteBroker_Click(object sender, RoutedEventArgs e)
     {
-        if ((sender as System.Windows.Controls.Button) is not { } btn) return;
+        if (sender is not System.Windows.Controls.Button btn) return;
         if (!int.TryParse(btn.Tag?.ToString(), out int id)) return;
 
         if (MessageBox.Show("هل تريد حذف هذا الوسيط؟", "تأكيد الحذف", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
